@@ -358,7 +358,7 @@ public class AlbumsManager : MonoBehaviour {
 	}
 
 	void UpdateCardJoker(string numID) {
-		Card newCard = AllAlbumsScript.albums.FindCardByNumID(numID, out newCardAlbum);
+		Card newCard = AllAlbumsScript.albums.FindCardByNumID(numID, ref newCardAlbum);
 		if (newCard == null) {
 			ShowErrorMsg("קלף לא נמצא!");
 		} else {
@@ -649,7 +649,7 @@ public class AlbumsManager : MonoBehaviour {
 			newRowPanel.transform.SetParent(bigPrizeList.transform);
 			newRowPanel.transform.localScale = Vector3.one;
 			Sprite sprite = null;
-			yield return StartCoroutine(ImageLoaderScript.instance.GetSprite(p.ImgUrl, (value) =>
+			yield return StartCoroutine(ImageLoaderScript.instance.GetSprite(p.Pic_Big, (value) =>
 			{
 				sprite = value;
 			}));

@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>Starts the app as the example does, in a new data folder; a given id is the user's saved id.</summary>
+    public static class App
+    {
+        public static string NewId() => "t" + Guid.NewGuid().ToString("N").Substring(0, 10);
+
+        public static Host Start(string userId = null, bool confirmed = true, string folder = null, bool closeWelcome = true)
+        {
+            folder ??= Path.Combine(Path.GetTempPath(), "album-tests", Guid.NewGuid().ToString("N"));
+            if (userId != null)
+            {
+                Directory.CreateDirectory(Path.Combine(folder, "data"));
+                File.WriteAllText(Path.Combine(folder, "data", "LocalId.txt"), userId + "&" + confirmed);
+            }
+            EngineHost.Output = null;
+            EngineHost.Log.Clear();
+            EngineHost.Errors.Clear();
+            EngineHost.OpenedUrls.Clear();
+            Host host = new Host(folder);
+            if (closeWelcome && host.Get<MainPanelScript>().messagePanel.activeSelf)
+                host.Run("click MainPanelScript.OnClose");
+            return host;
+        }
+
+        /// <summary>The open message's text, as the player reads it.</summary>
+        public static string Message(this Host host) =>
+            host.Get<MainPanelScript>().messagePanel.activeSelf ? host.Get<MainPanelScript>().messageText.text : null;
+
+        public static bool Logged(string text) => EngineHost.Log.Any(l => l.Contains(text));
+    }
+}
