@@ -85,7 +85,8 @@ public class GroupsManager : MonoBehaviour
         for (int i = 0; i < users.Users.Count; i++)
         {
             GroupUser user = users.Users[i];
-            string desc = string.IsNullOrEmpty(user.status) ? user.myPoints + " נקודות" : user.status;
+            // An invited member who has not joined yet has no points to show.
+            string desc = user.status == "pending" ? "ממתין להצטרפות" : user.myPoints + " נקודות";
             ChampsItem item = AddRow(membersList, i, user.Name, desc, user.flgDel ? 2 : -1);
             if (user.flgDel)
             {
