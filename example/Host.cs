@@ -141,12 +141,14 @@ public class Host
         return System.Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
     }
 
-    /// <summary>The value of Script.field.</summary>
+    /// <summary>The value of Script.field, or of Script.list[n].</summary>
     public object Value(string path)
     {
         int dot = path.LastIndexOf('.');
         object script = Find(path.Substring(0, dot));
-        return script.GetType().GetField(path.Substring(dot + 1), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(script);
+        string[] field = path.Substring(dot + 1).TrimEnd(']').Split('[');
+        object value = script.GetType().GetField(field[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(script);
+        return field.Length > 1 ? ((System.Collections.IList)value)[int.Parse(field[1])] : value;
     }
 
     static IEnumerable<Component> FindAll(string typeName)

@@ -60,6 +60,12 @@ public static class SceneBuilder
         foreach (GameObject go in objects) go.SetActive(false);
     }
 
+    /// <summary>Places the parts inside the panel that shows them.</summary>
+    static void Into(GameObject panel, params Component[] parts)
+    {
+        foreach (Component c in parts) c.transform.SetParent(panel.transform);
+    }
+
     /// <summary>Only one toggle of a group stays on, as a ToggleGroup keeps it.</summary>
     static void Group(params Toggle[] toggles)
     {
@@ -163,6 +169,19 @@ public static class SceneBuilder
 
         PopPanelScript pop = Get<PopPanelScript>();
         Hide(typeof(PopPanelScript).GetFields().Where(f => f.FieldType == typeof(GameObject)).Select(f => (GameObject)f.GetValue(pop)).ToArray());
+        WinScript win = Get<WinScript>();
+        Into(pop.prizePop, win.prizePic, win.prizeCode, win.prizeHeadline);
+        Into(pop.prizeRegPop, win.prizePic2, win.prizeCode2, win.prizeHeadline2);
+        Into(pop.pointsPop, win.winPts);
+        Into(pop.pointsRegPop, win.winPts2);
+        Into(pop.losePop, win.loseHeadline, win.loseText);
+        Into(main.triviaPanel, main.triviaScript.questionText, main.triviaScript.background, main.triviaScript.timerFill);
+        DailyAwardScript dailyBoard = Get<DailyAwardScript>();
+        Into(tabs.dailyTable, dailyBoard.scrollingPanel, dailyBoard.userPts, dailyBoard.championPts, dailyBoard.dateLabel);
+        Into(tabs.championTable, board.scrollingPanel, board.userPts);
+        Into(tabs.myPrizes, Get<MyPrizesScript>().scrollingPanel);
+        Into(main.triviaPanels, main.triviaPanel.transform, main.triviaCodePanel.transform, tabs.dailyTable.transform,
+            tabs.championTable.transform, tabs.myPrizes.transform);
 
         AcePicManager ace = Get<AcePicManager>();
         ace.ARCam = main.ARCam;
