@@ -172,5 +172,34 @@ namespace Tests
             Assert.False(tabs.myPrizes.activeSelf);
             Assert.Empty(EngineHost.Errors);
         }
+
+        [Fact]
+        public void BoardsShowTheEndOfThePromotionAndTheServersError()
+        {
+            Host host = App.Start(App.NewId());
+            host.Run("click AllButtonsScript.TriviaCodeButtonPressed");
+            GameServerStub.Seed seed = GameServerStub.Store.S.Seed;
+            DateTime end = seed.PromotionEnd;
+            try
+            {
+                seed.PromotionEnd = DateTime.Now.AddDays(-1);
+                host.Run("toggle MainPanelScript.bottomToggles[1] on");
+                Assert.Equal("המבצע הסתיים! לא ניתן יותר לצבור נקודות או לזכות בפרסים!".RTL(), host.Message());
+                host.Run("click MainPanelScript.OnClose");
+                host.Run("toggle MainPanelScript.bottomToggles[2] on");
+                Assert.Equal("המבצע הסתיים".RTL(), host.Message());
+                Assert.Equal(58, host.Get<ChampionScript>().champions.Count);
+            }
+            finally
+            {
+                seed.PromotionEnd = end;
+            }
+            host.Run("click MainPanelScript.OnClose");
+            host.Get<UserDataScript>().SetID("");
+            host.Run("toggle MainPanelScript.bottomToggles[1] on");
+            Assert.Equal("חסר מזהה משתמש".RTL(), host.Message());
+            Assert.True(host.Get<MainPanelScript>().openingPanel.activeSelf);
+            Assert.Empty(EngineHost.Errors);
+        }
     }
 }

@@ -36,8 +36,8 @@ namespace GameServerStub
                 case "updateuser": return XU(q, u => UpdateUser(q, u));
                 case "updategamethriveid": return XU(q, u => { u.GameThriveId = q["gameThriveId"]; return X(); });
                 case "getmessages": return XU(q, u => X(Messages(u)));
-                case "getleaderboard": return LeaderBoard(S.Find(q.T("udid")));
-                case "getdailyleaderboard": return DailyLeaderBoard(q, S.Find(q.T("udid")));
+                case "getleaderboard": return q.T("udid") == "" ? XErr(NoUdid) : LeaderBoard(S.Find(q.T("udid")));
+                case "getdailyleaderboard": return q.T("udid") == "" ? XErr(NoUdid) : DailyLeaderBoard(q, S.Find(q.T("udid")));
                 case "getprizesofuser": return XU(q, u => X(new XElement("prizes", u.Prizes.Select(p => new XElement("prize",
                     new XElement("coupon", p.Coupon), new XElement("image", p.Image),
                     new XElement("description", p.Description), new XElement("used", p.Used))))));
@@ -180,9 +180,14 @@ namespace GameServerStub
             var leaders = S.Users.Values.Where(u => u.Points > 0).OrderByDescending(u => u.Points)
                 .Select(u => new XElement("leader", new XElement("firstName", u.FirstName),
                     new XElement("lastName", u.LastName), new XElement("points", u.Points)));
-            return X(new XElement("isActive", true), new XElement("User", new XElement("points", me?.Points ?? 0)),
+            return X(Promotion(), new XElement("User", new XElement("points", me?.Points ?? 0)),
                 new XElement("leaders", leaders));
         }
+
+        // The promotion runs until the seed's PromotionEnd; after it the boards say so.
+        static XElement[] Promotion() => DateTime.Now < Seed.PromotionEnd
+            ? new[] { new XElement("isActive", true) }
+            : new[] { new XElement("isActive", false), new XElement("Message", "המבצע הסתיים") };
 
         static Reply DailyLeaderBoard(Query q, User me)
         {
@@ -194,7 +199,7 @@ namespace GameServerStub
             var leaders = S.Users.Values.Where(u => DayPoints(u) > 0).OrderByDescending(DayPoints)
                 .Select(u => new XElement("leader", new XElement("firstName", u.FirstName),
                     new XElement("lastName", u.LastName), new XElement("dailyPoints", DayPoints(u))));
-            return X(new XElement("isActive", true),
+            return X(Promotion(),
                 new XElement("User", new XElement("points", me == null ? 0 : DayPoints(me)), new XElement("totalPoints", me?.Points ?? 0)),
                 new XElement("leaders", leaders));
         }

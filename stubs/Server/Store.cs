@@ -30,6 +30,7 @@ namespace GameServerStub
     {
         public string StoreUrl, VideoLink;
         public int TimeDelay;
+        public DateTime PromotionEnd;
         public Msg Welcome;
         public List<Album> Albums = new List<Album>(), Companies = new List<Album>();
         public Card Joker;
