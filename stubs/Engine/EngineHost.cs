@@ -44,6 +44,7 @@ namespace UnityEngine
             Directory.CreateDirectory(data);
             Application.persistentDataPath = Application.dataPath = data;
             PlayerPrefs.Load(Path.Combine(Path.GetFullPath(folder), "prefs.txt"));
+            FB.IsLoggedIn = false;
         }
 
         public static void RegisterScene(string name, Action build) => scenes.Add((name, build));

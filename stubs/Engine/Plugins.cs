@@ -20,7 +20,7 @@ public class FBResult
 /// <summary>Signs in a stand-in user; what would be posted is printed.</summary>
 public static class FB
 {
-    public static bool IsLoggedIn { get; private set; }
+    public static bool IsLoggedIn { get; internal set; }
 
     public static void Init(Action onInitComplete) => onInitComplete();
 

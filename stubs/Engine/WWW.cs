@@ -100,10 +100,11 @@ namespace UnityEngine
             width = bmp.Width;
             height = bmp.Height;
             pixels = new Color32[width * height];
+            SKColor[] all = bmp.Pixels;
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)
                 {
-                    SKColor c = bmp.GetPixel(x, height - 1 - y);
+                    SKColor c = all[(height - 1 - y) * width + x];
                     pixels[y * width + x] = new Color32(c.Red, c.Green, c.Blue, c.Alpha);
                 }
             return true;
@@ -122,12 +123,14 @@ namespace UnityEngine
         public byte[] EncodeToPNG()
         {
             using SKBitmap bmp = new SKBitmap(width, height);
+            SKColor[] all = new SKColor[width * height];
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)
                 {
                     Color32 c = pixels[y * width + x];
-                    bmp.SetPixel(x, height - 1 - y, new SKColor(c.r, c.g, c.b, c.a));
+                    all[(height - 1 - y) * width + x] = new SKColor(c.r, c.g, c.b, c.a);
                 }
+            bmp.Pixels = all;
             using SKData png = bmp.Encode(SKEncodedImageFormat.Png, 100);
             return png.ToArray();
         }
