@@ -170,6 +170,7 @@ public static class SceneBuilder
         PopPanelScript pop = Get<PopPanelScript>();
         Hide(typeof(PopPanelScript).GetFields().Where(f => f.FieldType == typeof(GameObject)).Select(f => (GameObject)f.GetValue(pop)).ToArray());
         WinScript win = Get<WinScript>();
+        Into(main.messagePanel, main.messageText, main.messageTitle, main.messageImage, main.okGO.transform, main.yesNoGo.transform);
         Into(pop.prizePop, win.prizePic, win.prizeCode, win.prizeHeadline);
         Into(pop.prizeRegPop, win.prizePic2, win.prizeCode2, win.prizeHeadline2);
         Into(pop.pointsPop, win.winPts);

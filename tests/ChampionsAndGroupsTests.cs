@@ -128,7 +128,7 @@ namespace Tests
             ChampsItem member = Rows(groups.membersList).Single(r => r.closedImage.sprite?.name == "trash");
             member.OnClosedImageClick();
             host.Settle();
-            Assert.Equal(new[] { "owner" }, Rows(groups.membersList).Select(r => r.descText.text));
+            Assert.Equal(new[] { "0 נקודות" }, Rows(groups.membersList).Select(r => r.descText.text.CompleteReverse()));
 
             host.Run("click GroupsManager.ShowPrizes");
             Assert.Equal("פרסים לקבוצה המובילה", host.Get<PopPanelScript>().champsPrizesTMPText.text);
