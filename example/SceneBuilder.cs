@@ -144,6 +144,8 @@ public static class SceneBuilder
             view.dropDownList.onValueChanged.AddListener(v => view.OnDropDownClicked());
         }
         Hide(albums.albumsPanel, albums.cardsPanel, albums.champsPanel, albums.groupsPanel, albums.newCardPanel);
+        albums.teamsGrid.transform.SetParent(albums.albumsPanel.transform);
+        albums.cardsPanel.transform.SetParent(albums.albumsPanel.transform);
         Get<GroupsManager>().champItemPrefab = ChampRow();
 
         ChampionScript board = Get<ChampionScript>();

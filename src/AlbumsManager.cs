@@ -254,11 +254,13 @@ public class AlbumsManager : MonoBehaviour {
 	public IEnumerator EnterCard(string code) {
 		string udid = UserDataScript.instance.GetID();
 		newCardData = null;
+		yield return StartCoroutine(AllAlbumsScript.instance.GetAlbums());
 		yield return StartCoroutine(AllAlbumsScript.instance.EnterCard(udid, code, (val) =>
 		{
 			newCardData = val;
 		} ));
 		newCardAlbum = null;
+		currNumID = null;
 		// Clears the two main code fields even on error. The trivia field is never cleared here.
 		codeInput.text = codeInput2.text = string.Empty;
 		currCode = code;
@@ -353,7 +355,7 @@ public class AlbumsManager : MonoBehaviour {
 		bool closeUser = album1.SeriesID > 0 ? album1.closeUser : album1.closeUserCompany;
 		if (closeUser == true) {
 			SoundScript.instance.PlayClip("GoalWinner");
-			MainPanelScript.instance.OpenMsg(newCard.Messagetxt);
+			MainPanelScript.instance.OpenMsg(album1.MessageClose);
 		}
 	}
 
