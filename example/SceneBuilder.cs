@@ -150,8 +150,7 @@ public static class SceneBuilder
             view.dropDownList.onValueChanged.AddListener(v => view.OnDropDownClicked());
         }
         Hide(albums.albumsPanel, albums.cardsPanel, albums.champsPanel, albums.groupsPanel, albums.newCardPanel);
-        albums.teamsGrid.transform.SetParent(albums.albumsPanel.transform);
-        albums.cardsPanel.transform.SetParent(albums.albumsPanel.transform);
+        Into(albums.albumsPanel, albums.teamsGrid.transform, albums.cardsPanel.transform, albums.champsPanel.transform, albums.groupsPanel.transform);
         Get<GroupsManager>().champItemPrefab = ChampRow();
 
         ChampionScript board = Get<ChampionScript>();

@@ -8,7 +8,6 @@ namespace Tests
 {
     public class AccountTests
     {
-        static string Folder() => Path.Combine(Path.GetTempPath(), "album-tests", App.NewId());
 
         static string SavedId(string folder) => File.ReadAllText(Path.Combine(folder, "data", "LocalId.txt"));
 
@@ -21,7 +20,7 @@ namespace Tests
         [Fact]
         public void OlderUserConfirmsWithTheTermsAndYoungerOneThroughTheParent()
         {
-            string folder = Folder(), id = App.NewId();
+            string folder = App.Folder(), id = App.NewId();
             Host host = App.Start(id, confirmed: false, folder: folder);
             MainPanelScript main = host.Get<MainPanelScript>();
             host.Run("toggle AgeConfirmPanel.ageMore on");
@@ -93,7 +92,7 @@ namespace Tests
         [Fact]
         public void ChosenPictureIsReadAtTheNextStart()
         {
-            string folder = Folder();
+            string folder = App.Folder();
             Host host = App.Start(App.NewId(), folder: folder);
             host.Run("click PicToggleScript.Selected true");
             Assert.False(host.Get<PicToggleScript>().img.enabled);
@@ -162,7 +161,7 @@ namespace Tests
         [Fact]
         public void ServerErrorAnswersShowTheirMessageAndLeaveTheScreen()
         {
-            string folder = Folder(), id = App.NewId();
+            string folder = App.Folder(), id = App.NewId();
             Host host = App.Start(id, confirmed: false, folder: folder);
             MainPanelScript main = host.Get<MainPanelScript>();
             host.Run("type AgeConfirmPanel.parentName ינד");

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -19,12 +18,7 @@ namespace Tests
             Host host = App.Start(id);
             MainPanelScript main = host.Get<MainPanelScript>();
             AcePicManager ace = host.Get<AcePicManager>();
-            try
-            {
-                HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:1");
-                host.Run("click MainPanelScript.OpenAceSelectPanel");
-            }
-            finally { HttpClient.DefaultProxy = new WebProxy(Host.ServerUrl); }
+            App.Offline(() => host.Run("click MainPanelScript.OpenAceSelectPanel"));
             Assert.Equal("אנא ודא שמכשירך מחובר לרשת האינטרנט ונסה שנית.".RTL(), host.Message());
             host.Run("click MainPanelScript.OnClose");
             host.Run("click MainPanelScript.OpenAceSelectPanel");

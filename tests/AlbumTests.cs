@@ -1,8 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Net.Sockets;
 using Newtonsoft.Json;
 using SkiaSharp;
 using UnityEngine;
@@ -17,7 +14,6 @@ namespace Tests
 
         static Card Card(int id) => AllAlbumsScript.albums.Albums.Concat(AllAlbumsScript.albums.Companies).SelectMany(a => a.Cards).First(c => c.CardID == id);
 
-        static string Folder() => Path.Combine(Path.GetTempPath(), "album-tests", App.NewId());
 
         static void Enter(Host host, string code) => Run(host, "type AlbumsManager.codeInput " + code, "click AlbumsManager.OnEnterCard");
 
@@ -39,7 +35,7 @@ namespace Tests
         [Fact]
         public void AlbumListsOpenPagesThatBrowseAndGoBackAndTheSavedFileServesOffline()
         {
-            string id = App.NewId(), folder = Folder();
+            string id = App.NewId(), folder = App.Folder();
             Host host = App.Start(id, folder: folder);
             foreach (string code in new[] { "SG1001", "SG2001", "SG2002" }) Enter(host, code);
             Run(host, "click MainPanelScript.OnClose", "click MainPanelScript.OpenMyAlbums");
@@ -73,18 +69,7 @@ namespace Tests
 
             AllAlbumsScript.albums = null;
             host = App.Start(id, folder: folder);
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
-            closed.Stop();
-            try
-            {
-                host.Run("click MainPanelScript.OpenMyAlbums");
-            }
-            finally
-            {
-                HttpClient.DefaultProxy = new WebProxy(Host.ServerUrl);
-            }
+            App.Offline(() => host.Run("click MainPanelScript.OpenMyAlbums"));
             Assert.True(App.Logged("albums count=2") && App.Logged("err="));
             Assert.Null(host.Message());
             Assert.Equal("1", Shown<AlbumTeamItem>()[0].numText.text);
@@ -94,7 +79,7 @@ namespace Tests
         [Fact]
         public void EnteredCardsFillTheAlbumAndCompleteIt()
         {
-            string folder = Folder();
+            string folder = App.Folder();
             Host host = App.Start(App.NewId(), folder: folder);
             AlbumsManager albums = host.Get<AlbumsManager>();
             Enter(host, "SG1001");
@@ -189,7 +174,7 @@ namespace Tests
         [Fact]
         public void NoUpdateAnswerKeepsTheAlbumsHeld()
         {
-            string folder = Folder();
+            string folder = App.Folder();
             Host host = App.Start(App.NewId(), folder: folder);
             host.Run("click MainPanelScript.OpenMyAlbums");
             AlbumsData held = AllAlbumsScript.albums;

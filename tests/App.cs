@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
@@ -13,9 +15,19 @@ namespace Tests
     {
         public static string NewId() => "t" + Guid.NewGuid().ToString("N").Substring(0, 10);
 
+        public static string Folder() => Path.Combine(Path.GetTempPath(), "album-tests", NewId());
+
+        /// <summary>Runs the action with the server out of reach: the proxy setting points at a closed port.</summary>
+        public static void Offline(Action action)
+        {
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:1");
+            try { action(); }
+            finally { HttpClient.DefaultProxy = new WebProxy(Host.ServerUrl); }
+        }
+
         public static Host Start(string userId = null, bool confirmed = true, string folder = null, bool closeWelcome = true)
         {
-            folder ??= Path.Combine(Path.GetTempPath(), "album-tests", Guid.NewGuid().ToString("N"));
+            folder ??= Folder();
             if (userId != null)
             {
                 Directory.CreateDirectory(Path.Combine(folder, "data"));
@@ -25,6 +37,7 @@ namespace Tests
             EngineHost.Log.Clear();
             EngineHost.Errors.Clear();
             EngineHost.OpenedUrls.Clear();
+            EngineHost.CameraImage = null;
             Host host = new Host(folder);
             if (closeWelcome && host.Get<MainPanelScript>().messagePanel.activeSelf)
                 host.Run("click MainPanelScript.OnClose");

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -18,13 +17,6 @@ namespace Tests
 
         static string[] Prizes(Host host) =>
             host.Get<AlbumsManager>().bigPrizeList.transform.Cast<Transform>().Select(t => t.GetComponent<PrizeItem>().text.text).ToArray();
-
-        static void Offline(Action action)
-        {
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:1");
-            try { action(); }
-            finally { HttpClient.DefaultProxy = new WebProxy(Host.ServerUrl); }
-        }
 
         /// <summary>A user with the 10 points of card SG1001, entered in my albums.</summary>
         static Host StartWithACard()
@@ -156,7 +148,7 @@ namespace Tests
             Host host = App.Start(App.NewId());
             host.Run("click MainPanelScript.OpenGroupsAlbums");
             host.Run("type GroupsManager.tokenInput NOSUCH");
-            Offline(() => host.Run("click GroupsManager.JoinGroup"));
+            App.Offline(() => host.Run("click GroupsManager.JoinGroup"));
             Assert.Equal(NetError.RTL(), host.Message());
             host.Run("click MainPanelScript.OnClose");
             host.Run("click GroupsManager.JoinGroup");
@@ -179,7 +171,7 @@ namespace Tests
             Assert.True(Load().Error);
             host.Run("click MainPanelScript.OpenGroupsAlbums");
             Assert.Same(api.allGroups, Load());
-            Offline(() => host.Run("click MainPanelScript.OpenGroupsAlbums"));
+            App.Offline(() => host.Run("click MainPanelScript.OpenGroupsAlbums"));
             Assert.Equal(NetError.RTL(), host.Message());
             Assert.Empty(Rows(host.Get<GroupsManager>().groupsList));
         }

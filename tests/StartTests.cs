@@ -9,7 +9,7 @@ namespace Tests
         [Fact]
         public void NewUserIsRegisteredAndSeesTheAgePanelAndTheWelcome()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "album-tests", App.NewId());
+            string folder = App.Folder();
             Host host = App.Start(folder: folder, closeWelcome: false);
             MainPanelScript main = host.Get<MainPanelScript>();
             Assert.True(App.Logged("initialID=<Response><Error>false</Error>"));
