@@ -15,7 +15,6 @@ namespace UnityEngine
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 zero => new Vector3(0, 0, 0);
-        public override string ToString() => $"({x}, {y}, {z})";
     }
 
     public struct Rect
@@ -28,7 +27,7 @@ namespace UnityEngine
 
     public class RectOffset
     {
-        public int left, right, top, bottom;
+        public int left;
     }
 
     public struct Color
@@ -38,7 +37,6 @@ namespace UnityEngine
         public static Color white => new Color(1, 1, 1);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f);
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-        public override string ToString() => $"RGBA({r:0.000}, {g:0.000}, {b:0.000}, {a:0.000})";
     }
 
     public struct Color32
@@ -53,7 +51,7 @@ namespace UnityEngine
         public static float Clamp01(float f) => Math.Max(0, Math.Min(1, f));
     }
 
-    public enum KeyCode { None, Escape }
+    public enum KeyCode { Escape }
 
     public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer }
 

@@ -22,8 +22,6 @@ namespace UnityEngine.Events
                 copy.listeners.Add(d.Target is Object && map(d.Target) != d.Target ? Delegate.CreateDelegate(d.GetType(), map(d.Target), d.Method) : d);
             return copy;
         }
-
-        public void RemoveAllListeners() => listeners.Clear();
     }
 
     public class UnityEvent : UnityEventBase
