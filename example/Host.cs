@@ -180,7 +180,7 @@ public class Host
     static void Show(Transform t, StringBuilder screen)
     {
         if (!t.gameObject.activeSelf) return;
-        if (t.gameObject.name.EndsWith("Panel") || t.gameObject.name.EndsWith("Pop")) screen.AppendLine("[" + t.gameObject.name + "]");
+        if (t.parent != null && (t.gameObject.name.EndsWith("Panel") || t.gameObject.name.EndsWith("Pop"))) screen.AppendLine("[" + t.gameObject.name + "]");
         foreach (Component c in EngineHost.Components(t.gameObject))
         {
             string text = c is Text x ? x.text : c is TextMeshProUGUI m ? m.text : c is InputField f ? f.text : null;
