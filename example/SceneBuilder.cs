@@ -193,6 +193,33 @@ public static class SceneBuilder
         ace.aceImagePrefab.AddComponent<Image>();
         ace.aceImagePrefab.AddComponent<Button>();
         Hide(ace.loadingPanel, ace.loadingScreen);
+        Into(main.acePicPanel, main.acePicText, ace.img, ace.largeShirt, ace.teamLogo, ace.snapShirtText);
+        Into(main.aceSelectPanel, ace.aceImagesList.transform);
+        Into(main.topPanel, main.topTitle);
+        Into(main.openingPanel, albums.codeInput);
+        Into(main.triviaCodePanel, albums.codeInputTrivia);
+        Into(albums.albumsPanel, albums.listTitle, albums.codeInput2);
+        Into(albums.cardsPanel, albums.cardsGrid, albums.cardsScroll, albums.titleBg, albums.teamImage, albums.teamTitle,
+            albums.btnWinners.transform, albums.btnPrize.transform);
+        Into(albums.newCardPanel, albums.cardImage, albums.cardText, albums.updateJokerRow.transform, albums.showSaveButtonText,
+            albums.codeInputUpdateJoker);
+        Into(albums.champsPanel, albums.dropDownContests, albums.pointsText, albums.emptyListText, albums.dropDownTitle,
+            albums.champsList.transform);
+        GroupsManager groups = Get<GroupsManager>();
+        Into(albums.groupsPanel, groups.groupsList.transform, groups.membersList.transform, groups.groupNameInput,
+            groups.phoneInput, groups.tokenInput);
+        Into(pop.champsPrizesDynamic, albums.bigPrizeList.transform, pop.champsPrizesTMPText, pop.champsPrizesStaticText.transform);
+        Into(pop.groupsRulesPop, pop.groupsRulesText, pop.groupsRulesTakanonBtn.transform);
+        Into(pop.competitionWinnersPop, albums.competitionName);
+        foreach ((GameObject panel, DropdownAndList view) in new[] { (main.superChampsPanel, albums.superChampsPanel.view),
+            (pop.competitionWinnersPop, albums.seriesChampsPanel.view) })
+            Into(panel, view.dropDownList, view.pointsText, view.titleText, view.itemsList.transform, view.emptyGo.transform,
+                view.closedAlbumHelp.transform, view.closedSeriesHelp.transform);
+        UserDataScript user = Get<UserDataScript>();
+        ProfileFieldsScript form = Get<ProfileFieldsScript>();
+        Into(main.userDataPanel, user.firstName, user.lastName, user.cellNo, user.address, user.city, user.zip, user.houseNo,
+            user.email, user.newsToggle, form.fName, form.lName, form.street, form.houseNo, form.cellNo, form.email, form.city,
+            form.zip, form.newsToggle);
 
         AgeConfirmPanel age = Get<AgeConfirmPanel>();
         age.transform.SetParent(main.ageConfirmPanel.transform);
