@@ -44,6 +44,7 @@ namespace UnityEngine
             Directory.CreateDirectory(data);
             Application.persistentDataPath = Application.dataPath = data;
             PlayerPrefs.Load(Path.Combine(Path.GetFullPath(folder), "prefs.txt"));
+            // A new data folder is a new device, where Facebook is not signed in yet.
             FB.IsLoggedIn = false;
         }
 
