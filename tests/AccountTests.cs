@@ -8,14 +8,8 @@ namespace Tests
 {
     public class AccountTests
     {
-
         static string SavedId(string folder) => File.ReadAllText(Path.Combine(folder, "data", "LocalId.txt"));
 
-        static void Type(Host host, string script, params string[] fieldsAndTexts)
-        {
-            for (int i = 0; i < fieldsAndTexts.Length; i += 2)
-                host.Run("type " + script + "." + fieldsAndTexts[i] + " " + fieldsAndTexts[i + 1]);
-        }
 
         [Fact]
         public void OlderUserConfirmsWithTheTermsAndYoungerOneThroughTheParent()
@@ -64,7 +58,7 @@ namespace Tests
             host.Run("click ProfileFieldsScript.Submit");
             Assert.Equal("נא למלא את כל השדות", host.Message());
             host.Run("click MainPanelScript.OnClose");
-            Type(host, "ProfileFieldsScript", "fName", "ינד", "lName", "Cohen", "street", "לצרה 5", "houseNo", "12א",
+            host.Type("ProfileFieldsScript", "fName", "ינד", "lName", "Cohen", "street", "לצרה 5", "houseNo", "12א",
                 "cellNo", "0521234567", "city", "ביבא לת", "zip", "61000", "email", "dani@mail.example");
             host.Run("toggle ProfileFieldsScript.newsToggle on");
             host.Run("click ProfileFieldsScript.Submit");
@@ -73,7 +67,7 @@ namespace Tests
             Assert.False(main.userDataPanel.activeSelf);
             host.Run("click MainPanelScript.OnClose");
 
-            Type(host, "UserDataScript", "firstName", "", "email", "");
+            host.Type("UserDataScript", "firstName", "", "email", "");
             host.Run("toggle UserDataScript.newsToggle off");
             host.Run("click MainPanelScript.OpenUserDataPanel");
             Assert.Equal(new[] { "ינד", "Cohen", "0521234567", "לצרה 5", "12א", "ביבא לת", "61000", "dani@mail.example" },
@@ -176,7 +170,7 @@ namespace Tests
             Assert.Equal(id + "&False", SavedId(folder));
 
             host.Run("click MainPanelScript.OpenUserDataPanel");
-            Type(host, "UserDataScript", "firstName", "ינד", "lastName", "ןהכ", "cellNo", "12345", "address", "לצרה",
+            host.Type("UserDataScript", "firstName", "ינד", "lastName", "ןהכ", "cellNo", "12345", "address", "לצרה",
                 "city", "ןולוח", "houseNo", "3");
             host.Run("click UserDataScript.DataSubmitted true");
             Assert.Equal("מספר הטלפון אינו תקין", host.Message());

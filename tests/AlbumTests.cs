@@ -15,7 +15,6 @@ namespace Tests
         static Card Card(int id) => AllAlbumsScript.albums.Albums.Concat(AllAlbumsScript.albums.Companies).SelectMany(a => a.Cards).First(c => c.CardID == id);
 
 
-        static void Enter(Host host, string code) => Run(host, "type AlbumsManager.codeInput " + code, "click AlbumsManager.OnEnterCard");
 
         static void Run(Host host, params string[] lines)
         {
@@ -37,7 +36,7 @@ namespace Tests
         {
             string id = App.NewId(), folder = App.Folder();
             Host host = App.Start(id, folder: folder);
-            foreach (string code in new[] { "SG1001", "SG2001", "SG2002" }) Enter(host, code);
+            foreach (string code in new[] { "SG1001", "SG2001", "SG2002" }) host.Enter(code);
             Run(host, "click MainPanelScript.OnClose", "click MainPanelScript.OpenMyAlbums");
             AlbumTeamItem[] tiles = Shown<AlbumTeamItem>();
             Assert.Equal(2, tiles.Length);
@@ -82,7 +81,7 @@ namespace Tests
             string folder = App.Folder();
             Host host = App.Start(App.NewId(), folder: folder);
             AlbumsManager albums = host.Get<AlbumsManager>();
-            Enter(host, "SG1001");
+            host.Enter("SG1001");
             Assert.True(albums.newCardPanel.activeSelf);
             Assert.StartsWith("קלף החלוץ!", albums.cardText.text);
             Assert.True(Card(101).Flag_Use_User);
@@ -97,17 +96,17 @@ namespace Tests
                 "click AlbumsManager.OnEnterCardTriviaPage");
             Assert.True(albums.albumsPanel.activeSelf && Card(201).Flag_Use_User);
 
-            Enter(host, "SG1001");
+            host.Enter("SG1001");
             Assert.Equal("הקוד כבר הוזן", host.Message());
             Run(host, "click MainPanelScript.OnClose");
-            Enter(host, "NOPE99");
+            host.Enter("NOPE99");
             Assert.Equal("הקוד אינו קיים", host.Message());
             Run(host, "click MainPanelScript.OnClose");
-            Enter(host, "ACE301");
+            host.Enter("ACE301");
             Run(host, "click MainPanelScript.OnClose", "click AlbumsManager.OnNewCardSendToAlbum");
             Assert.True(albums.groupsPanel.activeSelf);
 
-            Enter(host, "JOKER1");
+            host.Enter("JOKER1");
             Assert.True(albums.updateJokerRow.activeSelf);
             host.Run("click AlbumsManager.OnNewCardSendToAlbum");
             Assert.StartsWith("נא לבחור קלף", host.Message());
@@ -143,13 +142,13 @@ namespace Tests
         {
             Host host = App.Start(App.NewId());
             AlbumsManager albums = host.Get<AlbumsManager>();
-            Enter(host, "SG1001");
+            host.Enter("SG1001");
             Assert.Equal("www.sybetro.example/stars", host.Value("AlbumsManager.cardTextUrl"));
             Assert.EndsWith("באתר <link='link_1'><u><#0000ff>srats/elpmaxe.ortebys.www</u></color></link>", albums.cardText.text);
             host.Run("click AlbumsManager.OnCardTextClick");
             Assert.Contains("www.sybetro.example/stars", EngineHost.OpenedUrls);
 
-            Enter(host, "SG1002");
+            host.Enter("SG1002");
             Assert.Null(host.Value("AlbumsManager.cardTextUrl"));
             Assert.Equal("קלף הקשר!", albums.cardText.text);
         }
@@ -158,13 +157,13 @@ namespace Tests
         public void SeriesAndCompanyAlbumsCloseByTheirOwnFlags()
         {
             Host host = App.Start(App.NewId());
-            Enter(host, "ACE301");
+            host.Enter("ACE301");
             host.Run("click MainPanelScript.OnClose");
             Album company = AllAlbumsScript.albums.Companies[0], series = AllAlbumsScript.albums.Albums[1];
             Assert.True(company.close && company.closeUserCompany);
             Assert.False(series.close || series.closeUser);
-            Enter(host, "SG2001");
-            Enter(host, "SG2002");
+            host.Enter("SG2001");
+            host.Enter("SG2002");
             series = AllAlbumsScript.albums.Albums[1];
             Assert.True(series.close && series.closeUser && !series.closeUserCompany);
             Run(host, "click MainPanelScript.OnClose", "click MainPanelScript.OpenAceAlbums");

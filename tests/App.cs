@@ -48,6 +48,20 @@ namespace Tests
         public static string Message(this Host host) =>
             host.Get<MainPanelScript>().messagePanel.activeSelf ? host.Get<MainPanelScript>().messageText.text : null;
 
+        /// <summary>Types into each field of the script: field, text, field, text…</summary>
+        public static void Type(this Host host, string script, params string[] fieldsAndTexts)
+        {
+            for (int i = 0; i < fieldsAndTexts.Length; i += 2)
+                host.Run("type " + script + "." + fieldsAndTexts[i] + " " + fieldsAndTexts[i + 1]);
+        }
+
+        /// <summary>Enters a code in the home field, as the player does.</summary>
+        public static void Enter(this Host host, string code)
+        {
+            host.Run("type AlbumsManager.codeInput " + code);
+            host.Run("click AlbumsManager.OnEnterCard");
+        }
+
         public static bool Logged(string text) => EngineHost.Log.Any(l => l.Contains(text));
     }
 }

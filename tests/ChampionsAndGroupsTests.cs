@@ -23,8 +23,7 @@ namespace Tests
         {
             Host host = App.Start(App.NewId());
             host.Run("click MainPanelScript.OpenMyAlbums");
-            host.Run("type AlbumsManager.codeInput SG1001");
-            host.Run("click AlbumsManager.OnEnterCard");
+            host.Enter("SG1001");
             host.Run("click AlbumsManager.OnNewCardSendToAlbum");
             return host;
         }

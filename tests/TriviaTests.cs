@@ -10,8 +10,8 @@ namespace Tests
         static Host Registered()
         {
             Host host = App.Start(App.NewId());
-            foreach (string line in new[] { "firstName Dan", "lastName Levi", "cellNo 0501234567", "address Herzl", "city Haifa", "houseNo 5" })
-                host.Run("type UserDataScript." + line);
+            host.Type("UserDataScript", "firstName", "Dan", "lastName", "Levi", "cellNo", "0501234567", "address", "Herzl", "city", "Haifa",
+                "houseNo", "5");
             host.Run("click UserDataScript.DataSubmitted false");
             host.Run("click MainPanelScript.OnClose");
             return host;
@@ -23,8 +23,7 @@ namespace Tests
         public void TriviaCodeAsksTheQuestionAndTheRightAnswerWinsPoints()
         {
             Host host = App.Start(App.NewId());
-            host.Run("type AlbumsManager.codeInput TRIV50");
-            host.Run("click AlbumsManager.OnEnterCard");
+            host.Enter("TRIV50");
             TriviaScript trivia = host.Get<TriviaScript>();
             Assert.True(host.Get<MainPanelScript>().triviaPanel.activeInHierarchy);
             Assert.Equal("כמה שחקנים יש בקבוצה על המגרש?", trivia.questionText.text.CompleteReverse());
@@ -76,8 +75,7 @@ namespace Tests
             Assert.True(App.Logged("Sound Lose"));
 
             Host other = App.Start(App.NewId());
-            other.Run("type AlbumsManager.codeInput TRIVPZ");
-            other.Run("click AlbumsManager.OnEnterCard");
+            other.Enter("TRIVPZ");
             other.Run("click TriviaScript.Answer 1");
             Assert.True(other.Get<PopPanelScript>().prizeRegPop.activeSelf);
             Assert.NotNull(other.Get<WinScript>().prizePic2.sprite);
@@ -90,15 +88,13 @@ namespace Tests
             Host host = App.Start(App.NewId());
             TriviaScript trivia = host.Get<TriviaScript>();
             PopPanelScript pop = host.Get<PopPanelScript>();
-            host.Run("type AlbumsManager.codeInput TRIV50");
-            host.Run("click AlbumsManager.OnEnterCard");
+            host.Enter("TRIV50");
             host.Wait(trivia.timeLimit + 1);
             Assert.True(pop.losePop.activeSelf);
             Assert.Equal("עבר הזמן!", host.Get<WinScript>().loseHeadline.text.CompleteReverse());
             host.Run("click AllButtonsScript.ClosePop");
 
-            host.Run("type AlbumsManager.codeInput TRIV70");
-            host.Run("click AlbumsManager.OnEnterCard");
+            host.Enter("TRIV70");
             EngineHost.Log.Clear();
             host.Run("click MainPanelScript.OpenOpeningPanel");
             Assert.False(trivia.questionText.gameObject.activeInHierarchy);
@@ -106,16 +102,14 @@ namespace Tests
             host.Wait(trivia.timeLimit + 1);
             Assert.False(pop.losePop.activeSelf);
 
-            host.Run("type AlbumsManager.codeInput TRIVPZ");
-            host.Run("click AlbumsManager.OnEnterCard");
+            host.Enter("TRIVPZ");
             EngineHost.Log.Clear();
             host.Run("toggle MainPanelScript.bottomToggles[1] on");
             Assert.True(App.Logged("Sound stopped"));
             host.Run("click TriviaScript.Answer 1");
             Assert.False(App.Logged("AnswerTrivia"));
 
-            host.Run("type AlbumsManager.codeInput TRIV70");
-            host.Run("click AlbumsManager.OnEnterCard");
+            host.Enter("TRIV70");
             Assert.Equal("הקוד כבר הוזן", host.Message());
             Assert.Empty(EngineHost.Errors);
         }
@@ -124,8 +118,7 @@ namespace Tests
         public void TriviaTabsShowTheBoardsAndMyPrizes()
         {
             Host host = App.Start(App.NewId());
-            host.Run("type AlbumsManager.codeInput TRIVPZ");
-            host.Run("click AlbumsManager.OnEnterCard");
+            host.Enter("TRIVPZ");
             host.Run("click TriviaScript.Answer 1");
             string coupon = host.Get<WinScript>().prizeCode.text;
             host.Run("click AllButtonsScript.ClosePop");
