@@ -88,9 +88,7 @@ namespace UnityEngine
                 }
                 else op.progress += 0.25f;
             }
-            Awaken();
-            List<MonoBehaviour> running = Running();
-            foreach (MonoBehaviour b in running)
+            foreach (MonoBehaviour b in Awaken())
                 if (b.started && Alive(b)) Call(b, "Update");
             foreach (Coroutine c in coroutines.ToList())
                 if (!c.done && Alive(c.owner) && c.Ready()) c.Step();
@@ -134,14 +132,15 @@ namespace UnityEngine
         static List<MonoBehaviour> Running() =>
             objects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
 
-        /// <summary>Awake on every new component of an active object, then Start.</summary>
-        static void Awaken()
+        /// <summary>Awake on every new component of an active object, then Start; gives the components it walked.</summary>
+        static List<MonoBehaviour> Awaken()
         {
             List<MonoBehaviour> running = Running();
             foreach (MonoBehaviour b in running)
                 if (!b.awoken) { b.awoken = true; Call(b, "Awake"); }
             foreach (MonoBehaviour b in running)
                 if (!b.started && Alive(b)) { b.started = true; Call(b, "Start"); }
+            return running;
         }
 
         /// <summary>A component added while the game runs wakes at once, as the engine does.</summary>

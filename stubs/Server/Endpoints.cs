@@ -336,7 +336,7 @@ namespace GameServerStub
             Group mine = S.MyGroup(u.Udid);
             string Text(string k) => Seed.GroupTexts.TryGetValue(k, out string v) ? v : "";
             return J(new { Error = false, Message = "", groups = S.Groups.Select(GroupData), myGroup = mine == null ? null : GroupData(mine),
-                FLAGJOIN = S.Joined(u.Udid) != null, FLAGOWNER = S.Groups.Any(g => g.Owner == u.Udid),
+                FLAGJOIN = S.Joined(u.Udid) != null, FLAGOWNER = S.Owned(u.Udid) != null,
                 NewGroup = Text("NewGroup"), TextJoin = Text("TextJoin"), textUsers = Text("textUsers"),
                 textPrizes = Text("textPrizes"), RulesGame = Text("RulesGame"), TakanonUrl = Text("TakanonUrl"), prizes = Seed.GroupPrizes });
         }
@@ -344,7 +344,7 @@ namespace GameServerStub
         // The group that the user owns (owner view: members can be deleted) or joined.
         static Reply GroupUsers(User me, bool owned)
         {
-            Group g = owned ? S.Groups.FirstOrDefault(x => x.Owner == me.Udid) : S.Joined(me.Udid);
+            Group g = owned ? S.Owned(me.Udid) : S.Joined(me.Udid);
             if (g == null)
                 return JErr(owned ? "אין לך קבוצה" : "לא הצטרפת לקבוצה");
             var users = g.Members.Select(m => {
@@ -360,7 +360,7 @@ namespace GameServerStub
             string name = q.T("GroupName");
             if (name == "")
                 return JErr("נא להזין שם לקבוצה");
-            if (S.Groups.Any(g => g.Owner == u.Udid))
+            if (S.Owned(u.Udid) != null)
                 return JErr("כבר יש לך קבוצה");
             var group = new Group { Id = S.NextGroupId++, Name = name, Area = q["area"], Owner = u.Udid };
             group.Members.Add(new Member { Id = S.NextMemberId++, Udid = u.Udid, Phone = u.Cell, Status = "owner" });

@@ -141,8 +141,9 @@ namespace GameServerStub
         }
 
         // The group that the user owns, else the one that they joined.
-        public Group MyGroup(string udid) =>
-            Groups.FirstOrDefault(g => g.Owner == udid) ?? Joined(udid);
+        public Group MyGroup(string udid) => Owned(udid) ?? Joined(udid);
+
+        public Group Owned(string udid) => Groups.FirstOrDefault(g => g.Owner == udid);
 
         public Group Joined(string udid) =>
             Groups.FirstOrDefault(g => g.Owner != udid && g.Members.Any(m => m.Udid == udid && m.Status == "joined"));
