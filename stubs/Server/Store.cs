@@ -87,10 +87,7 @@ namespace GameServerStub
 
         Store()
         {
-            string file = Path.Combine(AppContext.BaseDirectory, "data.json");
-            if (!File.Exists(file))
-                file = Path.Combine(Path.GetDirectoryName(typeof(Store).Assembly.Location) ?? "", "data.json");
-            Seed = JsonConvert.DeserializeObject<Seed>(File.ReadAllText(file));
+            Seed = JsonConvert.DeserializeObject<Seed>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
         }
 
         public User User(string udid)
