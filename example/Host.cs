@@ -26,10 +26,8 @@ public class Host
     {
         this.realTime = realTime;
         if (server == null)
-        {
-            server = GameServer.Start();
             SceneBuilder.Register();
-        }
+        server = GameServer.Start(dataFolder);
         HttpClient.DefaultProxy = new WebProxy(server);
         EngineHost.QuitCalled = false;
         EngineHost.SetDataFolder(dataFolder);
@@ -183,7 +181,8 @@ public class Host
         if (t.parent != null && (t.gameObject.name.EndsWith("Panel") || t.gameObject.name.EndsWith("Pop"))) screen.AppendLine("[" + t.gameObject.name + "]");
         foreach (Component c in EngineHost.Components(t.gameObject))
         {
-            string text = c is Text x ? x.text : c is TextMeshProUGUI m ? m.text : c is InputField f ? f.text : null;
+            string text = c is Text x ? x.text : c is TextMeshProUGUI m ? m.text : c is InputField f ? f.text
+                : c is TextMeshPro p ? p.text : c is TextMesh mesh ? mesh.text : null;
             if (!string.IsNullOrEmpty(text)) screen.AppendLine(t.gameObject.name + ": " + text.Replace("\n", " / "));
         }
         foreach (Transform child in t) Show(child, screen);

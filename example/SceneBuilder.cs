@@ -134,8 +134,22 @@ public static class SceneBuilder
 
         AlbumsManager albums = Get<AlbumsManager>();
         albums.albumsToggles = Enumerable.Range(0, 5).Select(i => new GameObject("albumsTab" + i).AddComponent<Toggle>()).ToList();
+        Group(albums.albumsToggles.ToArray());
+        Action<Toggle>[] openTab = { albums.OnOpenMyAlbums, albums.OnOpenPrizesAlbums, albums.OnOpenAceAlbums, albums.OnOpenChampsAlbums,
+            albums.OnOpenGroups };
+        for (int i = 0; i < openTab.Length; i++)
+        {
+            Toggle tab = albums.albumsToggles[i];
+            Action<Toggle> open = openTab[i];
+            tab.onValueChanged.AddListener(on => open(tab));
+        }
+        Into(albums.albumsToggle.gameObject, albums.albumsToggles.ToArray());
         albums.teamItemPrefab = Prefab<AlbumTeamItem>();
         albums.cardItemPrefab = Prefab<AlbumCardItem>();
+        AlbumTeamItem teamItem = albums.teamItemPrefab.GetComponent<AlbumTeamItem>();
+        AlbumCardItem cardItem = albums.cardItemPrefab.GetComponent<AlbumCardItem>();
+        Into(teamItem.circle, teamItem.numText);
+        Into(cardItem.circle, cardItem.numText);
         albums.champItemPrefab = ChampRow();
         albums.bigPrizePrefab = Prefab<PrizeItem>();
         albums.dropDownContests.onValueChanged.AddListener(v => albums.OnDropDownClicked());
@@ -196,11 +210,10 @@ public static class SceneBuilder
         Into(main.acePicPanel, main.acePicText, ace.img, ace.largeShirt, ace.teamLogo, ace.snapShirtText);
         Into(main.aceSelectPanel, ace.aceImagesList.transform);
         Into(main.topPanel, main.topTitle);
-        Into(main.openingPanel, albums.codeInput);
         Into(main.triviaCodePanel, albums.codeInputTrivia);
-        Into(albums.albumsPanel, albums.listTitle, albums.codeInput2);
+        Into(albums.albumsPanel, albums.listTitle, albums.codeInput, albums.albumsToggle);
         Into(albums.cardsPanel, albums.cardsGrid, albums.cardsScroll, albums.titleBg, albums.teamImage, albums.teamTitle,
-            albums.btnWinners.transform, albums.btnPrize.transform);
+            albums.btnWinners.transform, albums.btnPrize.transform, albums.codeInput2);
         Into(albums.newCardPanel, albums.cardImage, albums.cardText, albums.updateJokerRow.transform, albums.showSaveButtonText,
             albums.codeInputUpdateJoker);
         Into(albums.champsPanel, albums.dropDownContests, albums.pointsText, albums.emptyListText, albums.dropDownTitle,
@@ -226,6 +239,11 @@ public static class SceneBuilder
         age.ageLess.isOn = true;
         Group(age.ageMore, age.ageLess);
         age.ageLess.onValueChanged.AddListener(on => age.OnAgeLessChanged());
+        // The fields whose text the code reverses on the way out hold it in display order, as InputReverse leaves it.
+        foreach (InputField input in new[] { user.firstName, user.lastName, user.cellNo, user.address, user.city, user.zip, user.houseNo,
+            user.email, form.fName, form.lName, form.street, form.houseNo, form.cellNo, form.email, form.city, form.zip, age.parentName,
+            groups.groupNameInput })
+            input.gameObject.AddComponent<InputReverse>();
 
         Get<PrizeButtonScript>().mainPanel = main;
         Get<ErrorMsgScript>().mainPanel = main;
@@ -234,9 +252,6 @@ public static class SceneBuilder
         Get<PicToggleScript>().picNum = "2";
         Get<WhatsAppShare>().acePicPath = "SavedScreen.png";
         Get<Benchmark03>().TheFont = new Font();
-        GameObject field = new GameObject("reversedField");
-        field.AddComponent<InputField>();
-        field.AddComponent<InputReverse>();
     }
 
     /// <summary>A leaders' row, with the closed and trash icons.</summary>

@@ -9,7 +9,7 @@ using System.Text;
 public static class ReverseStr
 {
     /// <summary>
-    /// Reverses the characters, keeping a surrogate pair (an emoji) in its order.
+    /// Reverses the characters.
     /// </summary>
     public static string Reverse(string s)
     {
@@ -17,16 +17,6 @@ public static class ReverseStr
             return s;
         char[] chars = s.ToCharArray();
         System.Array.Reverse(chars);
-        for (int i = 0; i < chars.Length - 1; i++)
-        {
-            if (char.IsLowSurrogate(chars[i]) && char.IsHighSurrogate(chars[i + 1]))
-            {
-                char c = chars[i];
-                chars[i] = chars[i + 1];
-                chars[i + 1] = c;
-                i++;
-            }
-        }
         return new string(chars);
     }
 
@@ -52,10 +42,6 @@ public static class ReverseStr
                     if (IsLtr(s[j]))
                         len = j - i + 1;
                 }
-            }
-            else if (char.IsHighSurrogate(s[i]) && i + 1 < s.Length && char.IsLowSurrogate(s[i + 1]))
-            {
-                len = 2;
             }
             tokens.Add(s.Substring(i, len));
             i += len;

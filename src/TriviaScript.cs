@@ -91,12 +91,7 @@ public class TriviaScript : MonoBehaviour {
 		Debug.Log ("AnswerTrivia=" + www.text);
 		XmlDocument xmlDoc = new XmlDocument ();
 		xmlDoc.XmlResolver = null;
-		try {
-			xmlDoc.LoadXml (www.text);
-		} catch (XmlException) {
-			MainPanelScript.instance.OpenNetError ();
-			yield break;
-		}
+		xmlDoc.LoadXml (www.text);
 
 		XmlNode errorNode = xmlDoc.SelectSingleNode ("/Response/Error");
 		if (errorNode != null && errorNode.InnerText == "true") {

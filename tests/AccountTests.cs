@@ -1,5 +1,5 @@
-using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using UnityEngine;
 using Xunit;
@@ -30,7 +30,7 @@ namespace Tests
             host = App.Start(App.NewId(), confirmed: false);
             main = host.Get<MainPanelScript>();
             Assert.True(host.Get<AgeConfirmPanel>().lessPanel.activeSelf);
-            host.Run("type AgeConfirmPanel.parentName ןהכ הנד");
+            host.Run("type AgeConfirmPanel.parentName דנה כהן");
             host.Run("click AgeConfirmPanel.OnSend");
             Assert.Equal("אנא מלאו פרטי ההורה", host.Message());
             host.Run("click MainPanelScript.OnClose");
@@ -58,28 +58,29 @@ namespace Tests
             host.Run("click ProfileFieldsScript.Submit");
             Assert.Equal("נא למלא את כל השדות", host.Message());
             host.Run("click MainPanelScript.OnClose");
-            host.Type("ProfileFieldsScript", "fName", "ינד", "lName", "Cohen", "street", "לצרה 5", "houseNo", "12א",
-                "cellNo", "0521234567", "city", "ביבא לת", "zip", "61000", "email", "dani@mail.example");
+            string[] typed = { "דני", "Cohen", "0521234567", "הרצל 5", "12א", "תל אביב", "61000", "dani@mail.example" };
+            host.Type("ProfileFieldsScript", "fName", typed[0], "lName", typed[1], "cellNo", typed[2], "street", typed[3], "houseNo", typed[4],
+                "city", typed[5], "zip", typed[6], "email", typed[7]);
             host.Run("toggle ProfileFieldsScript.newsToggle on");
             host.Run("click ProfileFieldsScript.Submit");
             Assert.Equal("פרטיך נקלטו בהצלחה!", host.Message());
+            Assert.True(App.Sent("firstName=דני&lastName=Cohen&cellNumber=0521234567&address=הרצל 5&city=תל אביב"));
             Assert.True(main.openingPanel.activeSelf);
             Assert.False(main.userDataPanel.activeSelf);
             host.Run("click MainPanelScript.OnClose");
 
-            host.Type("UserDataScript", "firstName", "", "email", "");
+            user.firstName.text = user.email.text = "";
             host.Run("toggle UserDataScript.newsToggle off");
             host.Run("click MainPanelScript.OpenUserDataPanel");
-            Assert.Equal(new[] { "ינד", "Cohen", "0521234567", "לצרה 5", "12א", "ביבא לת", "61000", "dani@mail.example" },
-                new[] { user.firstName.text, user.lastName.text, user.cellNo.text, user.address.text, user.houseNo.text,
-                    user.city.text, user.zip.text, user.email.text });
+            Assert.Equal(typed.Select(t => t.CompleteReverse()), new[] { user.firstName.text, user.lastName.text, user.cellNo.text,
+                user.address.text, user.houseNo.text, user.city.text, user.zip.text, user.email.text });
             Assert.True(user.newsToggle.isOn);
-            host.Run("type UserDataScript.city הפיח");
+            host.Run("type UserDataScript.city חיפה");
             host.Run("click UserDataScript.DataSubmitted false");
             Assert.Equal("פרטיך נקלטו בהצלחה!", host.Message());
             host.Run("click MainPanelScript.OnClose");
             host.Run("click MainPanelScript.OpenUserDataPanel");
-            Assert.Equal("הפיח", user.city.text);
+            Assert.Equal("חיפה".CompleteReverse(), user.city.text);
             Assert.Empty(EngineHost.Errors);
         }
 
@@ -102,7 +103,7 @@ namespace Tests
             MainPanelScript main = host.Get<MainPanelScript>();
             string playerId = host.Get<UserDataScript>().gameThriveId;
             Assert.False(string.IsNullOrEmpty(playerId));
-            Assert.Equal(playerId, ServerUser(id, "GameThriveId"));
+            Assert.True(App.Sent("UpdateGameThriveId.aspx/?udid=" + id + "&gameThriveId=" + playerId));
 
             GameServer.QueueMessage(id, "ראשונה", "הודעה ראשונה");
             host.Run("push חדש באתר www.sybetro.example/news היום");
@@ -158,7 +159,7 @@ namespace Tests
             string folder = App.Folder(), id = App.NewId();
             Host host = App.Start(id, confirmed: false, folder: folder);
             MainPanelScript main = host.Get<MainPanelScript>();
-            host.Run("type AgeConfirmPanel.parentName ינד");
+            host.Run("type AgeConfirmPanel.parentName דני");
             host.Run("type AgeConfirmPanel.parentPhone 052-123");
             host.Run("click AgeConfirmPanel.OnSend");
             Assert.Equal("מספר הטלפון של ההורה אינו תקין", host.Message());
@@ -170,8 +171,8 @@ namespace Tests
             Assert.Equal(id + "&False", SavedId(folder));
 
             host.Run("click MainPanelScript.OpenUserDataPanel");
-            host.Type("UserDataScript", "firstName", "ינד", "lastName", "ןהכ", "cellNo", "12345", "address", "לצרה",
-                "city", "ןולוח", "houseNo", "3");
+            host.Type("UserDataScript", "firstName", "דני", "lastName", "כהן", "cellNo", "12345", "address", "הרצל",
+                "city", "חולון", "houseNo", "3");
             host.Run("click UserDataScript.DataSubmitted true");
             Assert.Equal("מספר הטלפון אינו תקין", host.Message());
             Assert.True(main.userDataPanel.activeSelf);
@@ -195,13 +196,6 @@ namespace Tests
             Assert.True(user.newsToggle.isOn);
             Assert.True(user.isRegistered());
             Assert.Equal("ןהכ ינד", File.ReadAllText(Path.Combine(Application.persistentDataPath, "LocalUsername.txt")).Trim());
-        }
-
-        static object ServerUser(string udid, string field)
-        {
-            System.Type store = typeof(GameServer).Assembly.GetType("GameServerStub.Store");
-            object user = ((IDictionary)store.GetField("Users").GetValue(store.GetProperty("S").GetValue(null)))[udid];
-            return user.GetType().GetField(field).GetValue(user);
         }
     }
 }

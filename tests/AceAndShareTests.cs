@@ -12,10 +12,10 @@ namespace Tests
         [Fact]
         public async Task AcePhotoIsTakenSavedOnceAndShared()
         {
-            string id = App.NewId();
-            foreach (string call in new[] { "GetShortUser.aspx?udid=", "UpdateUser.aspx?cellNumber=0501234567&firstName=דנה&lastName=כהן&udid=" })
-                await new HttpClient().GetStringAsync(GameServer.Start() + "/" + call + id);
-            Host host = App.Start(id);
+            string id = App.NewId(), folder = App.Folder();
+            App.Start(id, folder: folder);
+            await new HttpClient().GetStringAsync(Host.ServerUrl + "/UpdateUser.aspx?cellNumber=0501234567&firstName=דנה&lastName=כהן&udid=" + id);
+            Host host = App.Start(id, folder: folder);
             MainPanelScript main = host.Get<MainPanelScript>();
             AcePicManager ace = host.Get<AcePicManager>();
             App.Offline(() => host.Run("click MainPanelScript.OpenAceSelectPanel"));

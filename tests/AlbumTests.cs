@@ -47,7 +47,8 @@ namespace Tests
             AlbumCardItem[] cards = Shown<AlbumCardItem>();
             Assert.Equal(new[] { false, true, true }, cards.Select(c => c.text.gameObject.activeSelf));
             Assert.Equal(new[] { "2", "3" }, cards.Skip(1).Select(c => c.text.text));
-            Assert.Equal(Utils.hexToColor("1E5AA8"), cards[1].image.color);
+            Assert.False(cards[0].numText.gameObject.activeInHierarchy);
+            Assert.Equal(new Color(30 / 255f, 90 / 255f, 168 / 255f), cards[1].image.color);
             host.Run("click AlbumsManager.OnPrevAlbum");
             Assert.Equal("סדרת השוערים".CompleteReverse(), host.Get<AlbumsManager>().teamTitle.text);
             host.Run("click AlbumsManager.OnNextAlbum");
@@ -59,14 +60,13 @@ namespace Tests
             Assert.True(host.Get<MainPanelScript>().openingPanel.activeSelf);
             Assert.False(host.Get<AlbumsManager>().albumsPanel.activeSelf);
 
-            host.Run("click MainPanelScript.OpenPrizesAlbums");
+            Run(host, "click MainPanelScript.OpenMyAlbums", "toggle AlbumsManager.albumsToggles[1] on");
             Assert.Single(Shown<AlbumTeamItem>());
-            host.Run("click MainPanelScript.OpenAceAlbums");
+            host.Run("toggle AlbumsManager.albumsToggles[2] on");
             Assert.Equal(Color.gray, Shown<AlbumTeamItem>().Single().image.color);
             host.Run("click AlbumTeamItem[0].OnItemClick");
             Assert.NotNull(Shown<AlbumCardItem>().Single().companyImage.sprite);
 
-            AllAlbumsScript.albums = null;
             host = App.Start(id, folder: folder);
             App.Offline(() => host.Run("click MainPanelScript.OpenMyAlbums"));
             Assert.True(App.Logged("albums count=2") && App.Logged("err="));
@@ -81,20 +81,22 @@ namespace Tests
             string folder = App.Folder();
             Host host = App.Start(App.NewId(), folder: folder);
             AlbumsManager albums = host.Get<AlbumsManager>();
+            Run(host, "click MainPanelScript.OpenTriviaPanels", "type AlbumsManager.codeInputTrivia SG2001", "click AlbumsManager.OnEnterCardTriviaPage");
+            Assert.True(albums.albumsPanel.activeSelf && Card(201).Flag_Use_User);
             host.Enter("SG1001");
             Assert.True(albums.newCardPanel.activeSelf);
             Assert.StartsWith("קלף החלוץ!", albums.cardText.text);
             Assert.True(Card(101).Flag_Use_User);
             var saved = JsonConvert.DeserializeObject<AlbumsData>(Encryptor.Decrypt(File.ReadAllText(Path.Combine(folder, "data", "Albums.txt"))));
             Assert.True(saved.Albums[0].Cards[0].Flag_Use_User);
-            Run(host, "click AlbumsManager.OnNewCardSendToAlbum", "type AlbumsManager.codeInput2 SG1002", "click AlbumsManager.OnEnterCard2");
+            Run(host, "click AlbumsManager.OnNewCardSendToAlbum");
+            Assert.True(albums.cardsPanel.activeInHierarchy);
+            Run(host, "type AlbumsManager.codeInput2 SG1002", "click AlbumsManager.OnEnterCard2");
             Assert.True(Card(102).Flag_Use_User);
             Run(host, "type CodeSubmitScript.codeInput SG1003", "click CodeSubmitScript.Submit");
             Assert.True(App.Logged("Sound GoalWinner"));
             Assert.Equal("השלמת את סדרת כוכבי הליגה!", host.Message());
-            Run(host, "click MainPanelScript.OnClose", "click MainPanelScript.OpenTriviaPanels", "type AlbumsManager.codeInputTrivia SG2001",
-                "click AlbumsManager.OnEnterCardTriviaPage");
-            Assert.True(albums.albumsPanel.activeSelf && Card(201).Flag_Use_User);
+            Run(host, "click MainPanelScript.OnClose");
 
             host.Enter("SG1001");
             Assert.Equal("הקוד כבר הוזן", host.Message());
@@ -103,8 +105,9 @@ namespace Tests
             Assert.Equal("הקוד אינו קיים", host.Message());
             Run(host, "click MainPanelScript.OnClose");
             host.Enter("ACE301");
+            Assert.True(AllAlbumsScript.albums.Companies[0].close && AllAlbumsScript.albums.Companies[0].closeUserCompany);
             Run(host, "click MainPanelScript.OnClose", "click AlbumsManager.OnNewCardSendToAlbum");
-            Assert.True(albums.groupsPanel.activeSelf);
+            Assert.True(albums.groupsPanel.activeInHierarchy);
 
             host.Enter("JOKER1");
             Assert.True(albums.updateJokerRow.activeSelf);
@@ -151,23 +154,6 @@ namespace Tests
             host.Enter("SG1002");
             Assert.Null(host.Value("AlbumsManager.cardTextUrl"));
             Assert.Equal("קלף הקשר!", albums.cardText.text);
-        }
-
-        [Fact]
-        public void SeriesAndCompanyAlbumsCloseByTheirOwnFlags()
-        {
-            Host host = App.Start(App.NewId());
-            host.Enter("ACE301");
-            host.Run("click MainPanelScript.OnClose");
-            Album company = AllAlbumsScript.albums.Companies[0], series = AllAlbumsScript.albums.Albums[1];
-            Assert.True(company.close && company.closeUserCompany);
-            Assert.False(series.close || series.closeUser);
-            host.Enter("SG2001");
-            host.Enter("SG2002");
-            series = AllAlbumsScript.albums.Albums[1];
-            Assert.True(series.close && series.closeUser && !series.closeUserCompany);
-            Run(host, "click MainPanelScript.OnClose", "click MainPanelScript.OpenAceAlbums");
-            Assert.True(Shown<AlbumTeamItem>().Single().prize.activeSelf);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -13,6 +14,12 @@ namespace Tests
     /// <summary>Starts the app as the example does, in a new data folder; a given id is the user's saved id.</summary>
     public static class App
     {
+        // The app's static fields as a new program start finds them; each start puts them back.
+        static readonly (FieldInfo Field, object Value)[] firstValues = typeof(MainPanelScript).Assembly.GetTypes()
+            .Where(t => !t.ContainsGenericParameters)
+            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            .Where(f => !f.IsLiteral && !f.IsInitOnly).Select(f => (f, f.GetValue(null))).ToArray();
+
         public static string NewId() => "t" + Guid.NewGuid().ToString("N").Substring(0, 10);
 
         public static string Folder() => Path.Combine(Path.GetTempPath(), "album-tests", NewId());
@@ -33,10 +40,13 @@ namespace Tests
                 Directory.CreateDirectory(Path.Combine(folder, "data"));
                 File.WriteAllText(Path.Combine(folder, "data", "LocalId.txt"), userId + "&" + confirmed);
             }
+            foreach ((FieldInfo field, object value) in firstValues)
+                field.SetValue(null, value);
             EngineHost.Output = null;
             EngineHost.Log.Clear();
             EngineHost.Errors.Clear();
             EngineHost.OpenedUrls.Clear();
+            EngineHost.Requests.Clear();
             EngineHost.CameraImage = null;
             Host host = new Host(folder);
             if (closeWelcome && host.Get<MainPanelScript>().messagePanel.activeSelf)
@@ -55,13 +65,17 @@ namespace Tests
                 host.Run("type " + script + "." + fieldsAndTexts[i] + " " + fieldsAndTexts[i + 1]);
         }
 
-        /// <summary>Enters a code in the home field, as the player does.</summary>
+        /// <summary>Enters a code in the album list's field, as the player does.</summary>
         public static void Enter(this Host host, string code)
         {
+            host.Run("click MainPanelScript.OpenMyAlbums");
             host.Run("type AlbumsManager.codeInput " + code);
             host.Run("click AlbumsManager.OnEnterCard");
         }
 
         public static bool Logged(string text) => EngineHost.Log.Any(l => l.Contains(text));
+
+        /// <summary>Whether the app sent a request whose address, decoded, holds the text.</summary>
+        public static bool Sent(string text) => EngineHost.Requests.Any(r => WebUtility.UrlDecode(r).Contains(text));
     }
 }

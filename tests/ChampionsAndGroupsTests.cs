@@ -88,11 +88,14 @@ namespace Tests
         [Fact]
         public async Task GroupsAreCreatedRenamedJoinedByInviteAndAMemberDeleted()
         {
-            string owner = App.NewId(), friend = App.NewId(), phone = "05" + Random.Shared.Next(10000000, 99999999);
-            Host host = App.Start(owner);
+            string owner = App.NewId(), friend = App.NewId(), phone = "05" + Random.Shared.Next(10000000, 99999999), folder = App.Folder();
+            Host host = App.Start(owner, folder: folder);
             await new HttpClient().GetStringAsync("http://apps.example/UpdateUser.aspx?udid=" + friend + "&cellNumber=" + phone);
             host.Run("click MainPanelScript.OpenGroupsAlbums");
             GroupsManager groups = host.Get<GroupsManager>();
+            host.Run("click GroupsManager.AddGroup");
+            Assert.Equal("נא להזין שם לקבוצה", host.Message());
+            host.Run("click MainPanelScript.OnClose");
             host.Run("type GroupsManager.groupNameInput " + owner);
             host.Run("click GroupsManager.AddGroup");
             Assert.Contains(owner, Names(groups.groupsList));
@@ -104,16 +107,17 @@ namespace Tests
             host.Run("click GroupsManager.AddGroupUser");
             Assert.Equal(phone, Names(groups.membersList)[1]);
 
-            host = App.Start(friend);
+            host = App.Start(friend, folder: folder);
             Assert.Equal("הזמנה לקבוצה", host.Get<MainPanelScript>().messageTitle.text);
             string token = host.Message().RTL().Split(' ').Last();
             host.Run("click MainPanelScript.OnClose");
-            host.Run("click MainPanelScript.OpenGroupsAlbums");
+            host.Run("click MainPanelScript.OpenMyAlbums");
+            host.Run("toggle AlbumsManager.albumsToggles[4] on");
             host.Run("type GroupsManager.tokenInput " + token);
             host.Run("click GroupsManager.JoinGroup");
             Assert.Equal(2, Rows(host.Get<GroupsManager>().membersList).Length);
 
-            host = App.Start(owner);
+            host = App.Start(owner, folder: folder);
             host.Run("click MainPanelScript.OpenGroupsAlbums");
             groups = host.Get<GroupsManager>();
             ChampsItem member = Rows(groups.membersList).Single(r => r.closedImage.sprite?.name == "trash");
@@ -134,10 +138,6 @@ namespace Tests
             host.Run("type GroupsManager.groupNameInput second");
             host.Run("click GroupsManager.AddGroup");
             Assert.Equal("כבר יש לך קבוצה", host.Message());
-            host.Run("click MainPanelScript.OnClose");
-            host.Run("type GroupsManager.groupNameInput ");
-            host.Run("click GroupsManager.AddGroup");
-            Assert.Equal("נא להזין שם לקבוצה", host.Message());
             Assert.Empty(EngineHost.Errors);
         }
 

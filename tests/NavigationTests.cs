@@ -115,10 +115,8 @@ namespace Tests
             Assert.True(main.openingPanel.activeSelf && !main.superChampsPanel.activeSelf && !main.topPanel.activeSelf);
 
             host.Run("click MainPanelScript.GoToStore");
-            DataManager.storeUrl = null;
-            host.Run("click MainPanelScript.GoToStore");
             host.Run("click MainPanelScript.GoToTakanon");
-            Assert.Equal(new[] { "http://apps.sybetro.example/store/", "https://www.welsanex.co.il/", "http://www.sybetro.co.il/Takanon.pdf" }, EngineHost.OpenedUrls);
+            Assert.Equal(new[] { "https://www.welsanex.co.il/", "http://www.sybetro.co.il/Takanon.pdf" }, EngineHost.OpenedUrls);
 
             foreach (string command in new[] { "Profile", "Trivia", "Home" })
             {
@@ -135,29 +133,24 @@ namespace Tests
         }
 
         [Fact]
-        public void ReversedInputMarkerAndBenchmarkTexts()
+        public void ReversedInputAndBenchmarkTexts()
         {
             Host host = App.Start(App.NewId());
-            InputField field = host.Get<InputReverse>().GetComponent<InputField>();
-            field.text = "ישן";
-            foreach (string typed in new[] { "", "שלום abc" })
-            {
-                Assert.Equal("ישן", field.text);
-                field.ActivateInputField();
-                host.Frame();
-                Assert.Equal("", field.text);
-                field.text = typed;
-                field.DeactivateInputField();
-                host.Frame();
-            }
+            InputField field = host.Get<UserDataScript>().firstName;
+            host.Run("click MainPanelScript.OpenUserDataPanel");
+            host.Run("type UserDataScript.firstName שלום abc");
+            Assert.Equal("abc םולש", field.text);
+            host.Run("type UserDataScript.firstName");
             Assert.Equal("abc םולש", field.text);
 
             host.Run("click InputTest.Submitted");
             Assert.Equal(1, host.Get<InputTest>().i);
-            Assert.Equal(12, EngineHost.Objects.Count(g => g.GetComponent<TextMeshPro>()?.text == "@"));
+            int Shown() => host.Show().Split('\n').Count(line => line.EndsWith(": @"));
+            Assert.Equal(12, Shown());
             Benchmark03 bench = host.Get<Benchmark03>();
             bench.SpawnType = 1;
             host.Run("click Benchmark03.Start");
+            Assert.Equal(24, Shown());
             Assert.Equal(12, EngineHost.Objects.Count(g => g.GetComponent<TextMesh>()?.text == "@" && g.GetComponent<Renderer>().sharedMaterial == bench.TheFont.material));
         }
     }

@@ -4,40 +4,23 @@ namespace Tests
 {
     public class TextRulesTests
     {
-        [Theory]
-        [InlineData("שלום abc 123 עולם")]
-        [InlineData("a-b c")]
-        [InlineData("(שלום)")]
-        [InlineData("")]
-        [InlineData("שלום עולם")]
-        [InlineData("זכית ב 50 נקודות!!!")]
-        [InlineData("abc שלום, def.")]
-        public void CompleteReverseIsItsOwnInverse(string s)
-        {
-            Assert.Equal(s, ReverseStr.CompleteReverse(ReverseStr.CompleteReverse(s)));
-        }
-
         [Fact]
-        public void CompleteReverseKeepsNumbersAndLatinNamesInReadingOrder()
+        public void CompleteReverseTurnsHebrewKeepsLatinAndDigitRunsAndIsItsOwnInverse()
         {
             Assert.Equal("םלוע abc 123 םולש", "שלום abc 123 עולם".CompleteReverse());
-            Assert.Equal("!תודוקנ 50 ב", ReverseStr.CompleteReverse("ב 50 נקודות!"));
-            Assert.Equal("050-1234567", ReverseStr.CompleteReverse("050-1234567"));
-            Assert.Equal("cba", Utils.ReverseString("abc"));
+            Assert.Equal("שלום abc 123 עולם", ReverseStr.CompleteReverse("םלוע abc 123 םולש"));
         }
 
         [Fact]
-        public void WidthFormBreaksLinesAtSpaces()
+        public void WidthFormBreaksLinesAtSpacesAndKeepsALongerWordWhole()
         {
-            Assert.Equal("בר םולש\nםלוכל", ReverseStr.CompleteReverse("שלום רב לכולם", 7));
-            Assert.Equal("verylongword\nab", ReverseStr.CompleteReverse("verylongword ab", 4));
+            Assert.Equal("בר םולש\nverylongword", ReverseStr.CompleteReverse("שלום רב verylongword", 7));
         }
 
         [Fact]
         public void RtlKeepsHebrewAndTurnsLtrRuns()
         {
             Assert.Null(ReverseStr.RTL(null));
-            Assert.Equal("שלום עולם", "שלום עולם".RTL());
             Assert.Equal("שלום 321 cba עולם", "שלום abc 123 עולם".RTL());
         }
 

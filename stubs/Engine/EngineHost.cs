@@ -25,6 +25,8 @@ namespace UnityEngine
         public static readonly List<string> Log = new List<string>();
         public static readonly List<Exception> Errors = new List<Exception>();
         public static readonly List<string> OpenedUrls = new List<string>();
+        /// <summary>The address of every WWW request, in order.</summary>
+        public static readonly List<string> Requests = new List<string>();
         public static Action<string> Output = Console.WriteLine;
         public static bool QuitCalled;
         /// <summary>The image file that the camera sees.</summary>

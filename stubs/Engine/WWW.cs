@@ -37,6 +37,7 @@ namespace UnityEngine
         public WWW(string url)
         {
             this.url = url;
+            EngineHost.Requests.Add(url);
             System.Threading.Interlocked.Increment(ref EngineHost.pendingRequests);
             Task.Run(Load);
         }

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: its endpoints, each answered from the request and the in-memory state.
+// Stand-in for the game's server: its endpoints, each answered from the request and the server's state.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

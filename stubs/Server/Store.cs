@@ -1,4 +1,4 @@
-// Stand-in for the game's server: its in-memory state, seeded from data.json.
+// Stand-in for the game's server: its state, seeded from data.json and kept in a file in the data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -71,23 +71,45 @@ namespace GameServerStub
         public List<Member> Members = new List<Member>();
     }
 
+    [JsonObject(MemberSerialization.OptIn)]
     internal class Store
     {
         public static readonly object Gate = new object();
         static Store instance;
-        public static Store S { get { lock (Gate) return instance ??= new Store(); } }
+        public static Store S { get { lock (Gate) return instance ??= new Store(null); } }
 
         public readonly Seed Seed;
-        public readonly Dictionary<string, User> Users = new Dictionary<string, User>();
-        public readonly List<Group> Groups = new List<Group>();
-        public int NextGroupId = 1, NextMemberId = 1, NextCoupon = 1;
+        [JsonProperty] public readonly Dictionary<string, User> Users = new Dictionary<string, User>();
+        [JsonProperty] public readonly List<Group> Groups = new List<Group>();
+        [JsonProperty] public int NextGroupId = 1, NextMemberId = 1, NextCoupon = 1;
         public readonly Random Rnd = new Random();
-        // Part of every LastUpdate, so an album cached from an earlier run never matches.
-        readonly string stamp = DateTime.UtcNow.ToString("yyyyMMddHHmmssfff");
+        // Part of every LastUpdate, so an album cached under another state never matches.
+        [JsonProperty] string stamp = DateTime.UtcNow.ToString("yyyyMMddHHmmssfff");
+        // The state's file, and its text as last read or written.
+        readonly string file;
+        string saved;
 
-        Store()
+        Store(string file)
         {
             Seed = JsonConvert.DeserializeObject<Seed>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+            this.file = file;
+            if (file != null && File.Exists(file))
+                JsonConvert.PopulateObject(saved = File.ReadAllText(file), this);
+        }
+
+        /// <summary>Reads the state kept in the data folder; a new folder starts empty.</summary>
+        public static void Open(string dataFolder)
+        {
+            lock (Gate)
+                instance = new Store(Path.Combine(Path.GetFullPath(dataFolder), "server.json"));
+        }
+
+        /// <summary>Writes the state to its file when it has changed.</summary>
+        public void Save()
+        {
+            string json = JsonConvert.SerializeObject(this);
+            if (file != null && json != saved)
+                File.WriteAllText(file, saved = json);
         }
 
         public User User(string udid)
