@@ -76,7 +76,7 @@ namespace GameServerStub
     {
         public static readonly object Gate = new object();
         static Store instance;
-        public static Store S { get { lock (Gate) return instance ??= new Store(null); } }
+        public static Store S { get { lock (Gate) return instance; } }
 
         public readonly Seed Seed;
         [JsonProperty] public readonly Dictionary<string, User> Users = new Dictionary<string, User>();
@@ -93,7 +93,7 @@ namespace GameServerStub
         {
             Seed = JsonConvert.DeserializeObject<Seed>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
             this.file = file;
-            if (file != null && File.Exists(file))
+            if (File.Exists(file))
                 JsonConvert.PopulateObject(saved = File.ReadAllText(file), this);
         }
 
@@ -108,7 +108,7 @@ namespace GameServerStub
         public void Save()
         {
             string json = JsonConvert.SerializeObject(this);
-            if (file != null && json != saved)
+            if (json != saved)
                 File.WriteAllText(file, saved = json);
         }
 
