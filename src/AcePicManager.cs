@@ -82,6 +82,7 @@ public class AcePicManager : MonoBehaviour {
 		tex.ReadPixels (new Rect (0, 0, Screen.width, (int)(Screen.height * 0.87083333333333333333333333333333f)), 0, 0);
 		tex.Apply ();
 		byte[] bytes = tex.EncodeToPNG ();
+		Destroy (tex);
 
 		Debug.Log ("CALL2");
 
@@ -108,6 +109,7 @@ public class AcePicManager : MonoBehaviour {
 		Texture2D cropTex = new Texture2D(2,2);  
 		cropTex.LoadImage (bytes);
 		cropTex.Apply ();
+		Destroy (lastPic);
 		lastPic = cropTex;
 		img.gameObject.SetActive (true);
 		img.sprite = Sprite.Create (cropTex, new Rect (0, 0, cropTex.width, cropTex.height), new Vector2 (0.5f, 0.5f));
@@ -136,6 +138,7 @@ public class AcePicManager : MonoBehaviour {
 		tex.ReadPixels (new Rect (0, 0, Screen.width, (int)(texHeight/1920 * Screen.height)), 0, 0);
 		tex.Apply ();
 		byte[] bytes = tex.EncodeToPNG ();
+		Destroy (tex);
 
 		Debug.Log ("CALL2");
 
@@ -161,6 +164,7 @@ public class AcePicManager : MonoBehaviour {
 		Texture2D cropTex = new Texture2D(2,2);  
 		cropTex.LoadImage (fileData);
 		cropTex.Apply ();
+		Destroy (lastPic);
 		lastPic = cropTex;
 		img.gameObject.SetActive (true);
 		img.sprite = Sprite.Create (cropTex, new Rect (0, 0, cropTex.width, cropTex.height), new Vector2 (0.5f, 0.5f));
@@ -245,11 +249,13 @@ public class AcePicManager : MonoBehaviour {
 		wwwForm.AddBinaryData("image", fileData, "InteractiveConsole.png");
 		FacebookDelegate callback = null;
 		// Post also runs after a declined login, so the upload and the message happen only if a
-		// session now exists.
+		// session now exists; otherwise the photo may be shared again.
 		if (FB.IsLoggedIn) {
 			FB.API ("me/photos", HttpMethod.POST, callback, wwwForm);
 			string message = "תמונתך הועלתה לפייסבוק";
 			MainPanelScript.instance.OpenMsg (message, null, null, null, false);
+		} else {
+			fbLock = false;
 		}
 	}
 

@@ -65,11 +65,11 @@ public class AgeConfirmPanel : MonoBehaviour
     private IEnumerator UpdateParentDetails()
     {
         string udid = UserDataScript.instance.GetID();
-        // The name goes through ReverseStr.CompleteReverse before being escaped for the query. The
-        // phone is appended as typed, without escaping.
-        string pname = System.Uri.EscapeUriString(ReverseStr.CompleteReverse(parentName.text));
+        // The name goes through ReverseStr.CompleteReverse before being escaped for the query, and
+        // the phone is escaped as typed.
+        string pname = System.Uri.EscapeDataString(ReverseStr.CompleteReverse(parentName.text));
         // Age is always 1 here, the under-age code, matching UpdateAge when ageLess is on.
-        string url = DataManager.url + "UpdateParent.aspx?Udid=" + udid + "&Age=1&ParentnName=" + pname + "&ParentPhone=" + parentPhone.text;
+        string url = DataManager.url + "UpdateParent.aspx?Udid=" + udid + "&Age=1&ParentnName=" + pname + "&ParentPhone=" + System.Uri.EscapeDataString(parentPhone.text);
         WWW www = new WWW(url);
         yield return www;
         if (www.error == null)

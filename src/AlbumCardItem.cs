@@ -18,21 +18,23 @@ public class AlbumCardItem : MonoBehaviour
         // The count badge appears only for duplicates, for example 3 copies shows the circle with
         // "3".
         circle.SetActive(numCards > 1);
+        numText.text = numCards.ToString();
         if (sprite)
         {
             image.sprite = sprite;
             text.gameObject.SetActive(false);
             companyImage.gameObject.SetActive(false);
-            numText.text = numCards.ToString();
         }
         else
         {
             image.color = color;
             text.text = str;
             text.color = textColor;
+            text.gameObject.SetActive(true);
             if (companySprite)
             {
                 companyImage.sprite = companySprite;
+                companyImage.gameObject.SetActive(true);
             }
             else
             {

@@ -67,6 +67,7 @@ public class AlbumsManager : MonoBehaviour {
 
 	public GameObject champsList;
 	LeadersData currLeaderdata;
+	Coroutine leadersCo;
 
 	// groups
 	public GameObject groupsPanel;
@@ -335,11 +336,12 @@ public class AlbumsManager : MonoBehaviour {
 			album1.closeUser = newCardData.closeUser;
 		}
 		if (album2 != null) {
-			// Same precondition for the company album. When a card belongs to both albums, this
-			// later index overwrites the series one, so the scroll target follows the company
-			// album's order.
-			cardIdx = album2.Cards.FindIndex((c) => c.CardID == newCard.CardID);
-			album2.Cards[cardIdx] = newCard;
+			// Same precondition for the company album. When a card belongs to both albums, the
+			// scroll target stays the series one, since the series album is shown.
+			int companyIdx = album2.Cards.FindIndex((c) => c.CardID == newCard.CardID);
+			album2.Cards[companyIdx] = newCard;
+			if (album1 == null)
+				cardIdx = companyIdx;
 			album2.close = newCardData.CloseCompanyID;
 			album2.closeUserCompany = newCardData.closeUserCompany;
 		}
@@ -611,7 +613,7 @@ public class AlbumsManager : MonoBehaviour {
 		// below so that later album opens do not scroll.
 		if (cardIdx >= 0) {
 			// in case click on search result link, scroll to new card...
-			float relative = (float)(cardIdx/3) / (float)(currAlbum.Cards.Count/3);
+			float relative = (float)(cardIdx/3) / (float)Mathf.Max(1, currAlbum.Cards.Count/3);
 			cardsScroll.verticalNormalizedPosition = 1 - relative;
 		}
 		cardIdx = -1;
@@ -684,6 +686,8 @@ public class AlbumsManager : MonoBehaviour {
 			{                   
 				dropDownContests.options.Add(new Dropdown.OptionData() {text=ReverseStr.CompleteReverse(comp.Name)});
 			}
+			if (data.List.Count == 0)
+				yield break;
 
 			//avoid send double message
 			if (dropDownContests.value != 0) {
@@ -699,7 +703,10 @@ public class AlbumsManager : MonoBehaviour {
 		// Indexes the competition list held by AllAlbumsScript, not the local data from
 		// InitChampsPanel. The dropdown options must therefore match that list's order.
 		Competition comp = AllAlbumsScript.instance.competitionsData.List[dropDownContests.value];
-		StartCoroutine(GetLeaders(comp));
+		// The earlier choice's load stops, so that its rows don't join this list.
+		if (leadersCo != null)
+			StopCoroutine(leadersCo);
+		leadersCo = StartCoroutine(GetLeaders(comp));
 	}
 
 	public IEnumerator GetLeaders(Competition competition) {

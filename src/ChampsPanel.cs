@@ -8,6 +8,7 @@ public class ChampsPanel : MonoBehaviour
     private CompetitionsData data;
 
     private LeadersData currLeaderData;
+    private Coroutine leadersCo;
     public GameObject champItemPrefab;
 
     public LeadersData CurrLeadersData
@@ -45,6 +46,8 @@ public class ChampsPanel : MonoBehaviour
         {
             view.AddDropDownItem(ReverseStr.CompleteReverse(comp.Name));
         }
+        if (data.List.Count == 0)
+            return;
 
         if (view.dropDownList.value != 0)
         {
@@ -70,7 +73,10 @@ public class ChampsPanel : MonoBehaviour
     {
         Debug.Log("OnDropDownClicked=" + view.dropDownList.value);
         Competition comp = data.List[view.dropDownList.value];
-        StartCoroutine(GetLeaders(comp.ID));
+        // The earlier choice's load stops, so that its rows don't join this list.
+        if (leadersCo != null)
+            StopCoroutine(leadersCo);
+        leadersCo = StartCoroutine(GetLeaders(comp.ID));
         UpdateCloseHelpMessage();
     }
 

@@ -259,7 +259,7 @@ public class AllAlbumsScript : MonoBehaviour
 
     public IEnumerator GetSeriesList(Action<CompetitionsData> retData)
     {
-        WWW www = new WWW(seriesListUrl);
+        WWW www = new WWW(seriesListUrl + UserDataScript.instance.GetID());
         yield return www;
         if (www.error == null)
         {

@@ -156,7 +156,7 @@ public class GroupsAPI : MonoBehaviour
 
     public IEnumerator AddGroupUser(string udid, int groupId, string phone, Action<BasicData> retData)
 	{
-		string url = "AddGroupUser.aspx?udid=" + udid + "&GroupID=" + groupId + "&phone=" + phone;
+		string url = "AddGroupUser.aspx?udid=" + udid + "&GroupID=" + groupId + "&phone=" + WWW.EscapeURL(phone);
 		yield return StartCoroutine(GetData(url, retData, true));
     }
 	

@@ -64,6 +64,7 @@ public class ImageLoaderScript : MonoBehaviour
                     error = true;
                 }
             }
+            www.Dispose();
         }
     }
 
@@ -102,13 +103,15 @@ public class ImageLoaderScript : MonoBehaviour
             if (!error)
             {
                 // The callback runs before the texture is checked for null, so a failed decode
-                // still reaches the caller.
-                texture(www.texture);
+                // still reaches the caller. www.texture makes a new texture at each read, so it is
+                // read once and the caller and the cache share it.
+                Texture2D tex = www.texture;
+                texture(tex);
                 if (!loadedTextures.ContainsKey(fileName))
                 {
-                    loadedTextures.Add(fileName, www.texture);
+                    loadedTextures.Add(fileName, tex);
                 }
-                if (www.texture != null)
+                if (tex != null)
                 {
                     File.WriteAllBytes(Application.persistentDataPath + "/" + fileName + ".jpg", www.bytes);
                 }
@@ -118,6 +121,7 @@ public class ImageLoaderScript : MonoBehaviour
                     error = true;
                 }
             }
+            www.Dispose();
         }
         else
         {
@@ -137,6 +141,7 @@ public class ImageLoaderScript : MonoBehaviour
                 yield return null;
             }
             texture(www.texture);
+            www.Dispose();
         }
         if (error)
         {
@@ -154,8 +159,8 @@ public class ImageLoaderScript : MonoBehaviour
             retData(null);
             yield break;
         }
-        // Placeholder texture; the callback replaces it, including with null on failure.
-        Texture2D texture = new Texture2D(0, 0);
+        // GetImage always calls back, with null on failure.
+        Texture2D texture = null;
         yield return StartCoroutine(GetImage(url, value => texture = value));
         if (texture == null)
         {

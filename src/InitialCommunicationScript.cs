@@ -196,14 +196,14 @@ www.nana10.co.il/Article/?ArticleID=1216358&amp;sid=126
     /// </summary>
     public bool DeleteAllFiles()
     {
-        // Full-path comparison; it depends on GetFiles returning paths built the same way.
-        String exceptions = Application.persistentDataPath + "/LocalId.txt";
+        // Compared by file name, since GetFiles may join the folder with another separator.
+        String exceptions = "LocalId.txt";
         try
         {
             string[] files = Directory.GetFiles(Application.persistentDataPath);
             foreach(string s in files)
             {
-                if (s.Equals(exceptions))
+                if (Path.GetFileName(s).Equals(exceptions))
                 {
 
                     continue;

@@ -283,6 +283,8 @@ public class MainPanelScript : MonoBehaviour
 			t.isOn = false;
 		}
         UserDataScript.instance.CorrectData();
+        HideAlbums();
+        superChampsPanel.SetActive(false);
         userDataPanel.SetActive (true);
 		openingPanel.SetActive (false);
         aceSelectPanel.SetActive(false);

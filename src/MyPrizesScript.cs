@@ -145,6 +145,7 @@ public class MyPrizesScript : MonoBehaviour
 
 			}
 		}
+		www.Dispose ();
 	}
 
 }

@@ -63,7 +63,7 @@ public class PrizeItemScript : MonoBehaviour {
 
 			string imageUrl = imageNode.InnerText;
 
-			if (!imageUrl.StartsWith ("http://"))
+			if (!imageUrl.StartsWith ("http://") && !imageUrl.StartsWith ("https://"))
 			{
 				imageUrl = "http://" + imageUrl;
 			}
@@ -83,6 +83,7 @@ public class PrizeItemScript : MonoBehaviour {
 				pic.sprite = Sprite.Create (tex, new Rect (0.0f, 0.0f, tex.width, tex.height), new Vector2 (0.5f, 0.5f));
 				pic.SetNativeSize ();
 			}
+			www.Dispose ();
 
 		}
 

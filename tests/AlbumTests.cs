@@ -44,6 +44,7 @@ namespace Tests
             Assert.True(tiles[1].prize.activeSelf && !tiles[1].circle.activeSelf);
 
             host.Run("click AlbumTeamItem[0].OnItemClick");
+            Texture2D logo = host.Get<AlbumsManager>().teamImage.sprite.texture;
             AlbumCardItem[] cards = Shown<AlbumCardItem>();
             Assert.Equal(new[] { false, true, true }, cards.Select(c => c.text.gameObject.activeSelf));
             Assert.Equal(new[] { "2", "3" }, cards.Skip(1).Select(c => c.text.text));
@@ -53,6 +54,7 @@ namespace Tests
             Assert.Equal("סדרת השוערים".CompleteReverse(), host.Get<AlbumsManager>().teamTitle.text);
             host.Run("click AlbumsManager.OnNextAlbum");
             Assert.Equal("סדרת כוכבי הליגה".CompleteReverse(), host.Get<AlbumsManager>().teamTitle.text);
+            Assert.Same(logo, host.Get<AlbumsManager>().teamImage.sprite.texture);
             host.Run("key Escape");
             Assert.False(host.Get<AlbumsManager>().cardsPanel.activeSelf);
             Assert.Equal(2, Shown<AlbumTeamItem>().Length);

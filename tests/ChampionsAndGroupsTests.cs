@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -50,6 +51,7 @@ namespace Tests
             host.Run("click AlbumsManager.ShowMoreCompetitions");
             Assert.True(App.Logged("Dropdown dropDownContests: "));
 
+            albums.dropDownContests.value = 0;
             albums.dropDownContests.value = 2;
             host.Settle();
             Assert.Empty(Rows(albums.champsList));
@@ -65,6 +67,7 @@ namespace Tests
             host.Run("click MainPanelScript.OpenSuperChampsPanel true");
             DropdownAndList view = host.Get<ChampsPanel>().view;
             Assert.True(host.Get<MainPanelScript>().superChampsPanel.activeSelf);
+            Assert.True(App.Sent("GetListSeries.aspx?Udid=" + host.Get<UserDataScript>().GetID()));
             Assert.Equal(new[] { "כוכבי הליגה", "שוערים" }, view.dropDownList.options.Select(o => o.text.CompleteReverse()));
             Assert.Equal("כוכבי הליגה", view.titleText.text.CompleteReverse());
             Assert.Contains(Rows(view.itemsList), r => r.closedImage.gameObject.activeSelf && r.closedImage.sprite?.name == "unclosed");
@@ -82,6 +85,27 @@ namespace Tests
             host.Run("click PopPanelScript.ClosePop");
             host.Run("click AlbumsManager.ShowBigPrizesPop");
             Assert.Equal(new[] { "מקום ראשון", "מקום שני" }, Prizes(host));
+            Assert.Empty(EngineHost.Errors);
+        }
+
+        [Fact]
+        public void EmptyCompetitionAndSeriesListsLeaveTheirDropdownsEmpty()
+        {
+            Host host = App.Start(App.NewId());
+            GameServerStub.Seed seed = GameServerStub.Store.S.Seed;
+            (List<Album> albums, List<GameServerStub.Competition> competitions) = (seed.Albums, seed.Competitions);
+            try
+            {
+                (seed.Albums, seed.Competitions) = (new List<Album>(), new List<GameServerStub.Competition>());
+                host.Run("click MainPanelScript.OpenSuperChampsPanel true");
+                host.Run("click MainPanelScript.OpenChampsAlbums");
+            }
+            finally
+            {
+                (seed.Albums, seed.Competitions) = (albums, competitions);
+            }
+            Assert.Empty(host.Get<ChampsPanel>().view.dropDownList.options);
+            Assert.Empty(host.Get<AlbumsManager>().dropDownContests.options);
             Assert.Empty(EngineHost.Errors);
         }
 
@@ -106,6 +130,10 @@ namespace Tests
             host.Run("type GroupsManager.phoneInput " + phone);
             host.Run("click GroupsManager.AddGroupUser");
             Assert.Equal(phone, Names(groups.membersList)[1]);
+            host.Run("type GroupsManager.phoneInput +972" + phone.Substring(1));
+            host.Run("click GroupsManager.AddGroupUser");
+            Assert.True(App.Sent("&phone=+972" + phone.Substring(1)));
+            host.Run("click MainPanelScript.OnClose");
 
             host = App.Start(friend, folder: folder);
             Assert.Equal("הזמנה לקבוצה", host.Get<MainPanelScript>().messageTitle.text);

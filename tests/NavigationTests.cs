@@ -102,6 +102,8 @@ namespace Tests
             host.Run("toggle MainPanelScript.albumToggle on");
             Assert.True(host.Get<AlbumsManager>().albumsPanel.activeSelf && !main.openingPanel.activeSelf);
             Assert.Equal("אלבום".CompleteReverse(), main.topTitle.text);
+            host.Run("click MainPanelScript.OpenUserDataPanel");
+            Assert.True(main.userDataPanel.activeSelf && !host.Get<AlbumsManager>().albumsPanel.activeSelf);
             host.Run("toggle MainPanelScript.triviaToggle on");
             Assert.True(main.triviaPanels.activeSelf && main.triviaCodePanel.activeSelf && !main.albumToggle.isOn);
             Assert.Equal("היווירט", main.topTitle.text);
@@ -111,6 +113,8 @@ namespace Tests
             host.Run("click MainPanelScript.OpenSuperChampsPanel true");
             Assert.True(main.superChampsPanel.activeSelf && main.superChampsToggle.isOn && !main.triviaPanels.activeSelf);
             Assert.Equal("אלופי סופרגול".CompleteReverse(), main.topTitle.text);
+            host.Run("click MainPanelScript.OpenUserDataPanel");
+            Assert.True(main.userDataPanel.activeSelf && !main.superChampsPanel.activeSelf);
             host.Run("click MainPanelScript.OpenOpeningPanel");
             Assert.True(main.openingPanel.activeSelf && !main.superChampsPanel.activeSelf && !main.topPanel.activeSelf);
 

@@ -49,6 +49,7 @@ namespace UnityEngine
     {
         public static int FloorToInt(float f) => (int)Math.Floor(f);
         public static float Clamp01(float f) => Math.Max(0, Math.Min(1, f));
+        public static int Max(int a, int b) => Math.Max(a, b);
     }
 
     public enum KeyCode { Escape }

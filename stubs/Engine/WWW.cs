@@ -9,11 +9,10 @@ using SkiaSharp;
 namespace UnityEngine
 {
     /// <summary>A real HTTP GET, through HttpClient's default proxy; file:/// addresses are read from disk.</summary>
-    public class WWW : YieldInstruction
+    public class WWW : YieldInstruction, IDisposable
     {
         volatile bool done;
         byte[] data;
-        Texture2D tex;
 
         public string url { get; }
         public string error { get; private set; }
@@ -21,16 +20,13 @@ namespace UnityEngine
         public byte[] bytes => data ?? new byte[0];
         public string text => Encoding.UTF8.GetString(bytes);
 
+        /// <summary>A new texture at each read, as the engine makes it.</summary>
         public Texture2D texture
         {
             get
             {
-                if (tex == null)
-                {
-                    Texture2D t = new Texture2D(2, 2);
-                    if (t.LoadImage(data)) tex = t;
-                }
-                return tex;
+                Texture2D t = new Texture2D(2, 2);
+                return t.LoadImage(data) ? t : null;
             }
         }
 
@@ -64,6 +60,8 @@ namespace UnityEngine
             System.Threading.Interlocked.Decrement(ref EngineHost.pendingRequests);
             done = true;
         }
+
+        public void Dispose() => data = null;
 
         public static string EscapeURL(string s) => EscapeURL(s, Encoding.UTF8);
 
