@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GameServerStub
 {
-    // The albums, cards and prizes are the app's own classes (src/DataManager.2.cs), so the answers carry its property names.
+    // The albums, cards and prizes are the app's own classes (src/AllAlbumsScript.cs), so the answers carry its property names.
     // Seed-only shapes.
     internal class Msg { public string Title, Content, Image; }
     internal class CodeEntry { public string Code, Type; public int CardID, QuestionID; }
