@@ -66,7 +66,7 @@ public class AlbumsManager : MonoBehaviour {
 	public Text dropDownTitle;
 
 	public GameObject champsList;
-	LeadersData currLeaderdata;
+	LeadersData currLeaderData;
 	Coroutine leadersCo;
 
 	// groups
@@ -712,7 +712,7 @@ public class AlbumsManager : MonoBehaviour {
 	public IEnumerator GetLeaders(Competition competition) {
 		string udid =  UserDataScript.instance.GetID();
 		LeadersData data = null;
-		currLeaderdata = null;
+		currLeaderData = null;
 		ClearChildren(champsList);
 		emptyListText.gameObject.SetActive(false);
 		yield return StartCoroutine(AllAlbumsScript.instance.GetCompetitionLeaders(udid, competition.ID, (val) =>
@@ -722,7 +722,7 @@ public class AlbumsManager : MonoBehaviour {
 		if (data == null) {
 			ShowNetError();
 		} else {
-			currLeaderdata = data;
+			currLeaderData = data;
 			int myPoints = 0;
 			// The user's points come from the leaders list itself. If the user is not ranked
 			// there, 0 is shown.
@@ -731,7 +731,7 @@ public class AlbumsManager : MonoBehaviour {
 				myPoints = me.myPointsToday;
 			}
 			pointsText.text = "תודוקנ" + ' ' + myPoints;
-			dropDownTitle.text = ReverseStr.CompleteReverse(currLeaderdata.Title);
+			dropDownTitle.text = ReverseStr.CompleteReverse(currLeaderData.Title);
 			for (int i = 0; i < data.leaders.Count; ++i) {
 				Leader leader = data.leaders[i];
 				// Alternating row shading: even rows are white and odd rows light grey.
@@ -756,11 +756,11 @@ public class AlbumsManager : MonoBehaviour {
 
 	public void ShowCompetitionPrizes() {
 		Debug.Log("ShowCompetitionPrizes");
-		if (currLeaderdata == null || currLeaderdata.Prizes == null)
+		if (currLeaderData == null || currLeaderData.Prizes == null)
 			return;
-		Debug.Log("ShowCompetitionPrizes " + currLeaderdata.Prizes.Count);
+		Debug.Log("ShowCompetitionPrizes " + currLeaderData.Prizes.Count);
 		PopPanelScript.instance.PopChampsPrizesDynamic();
-		StartCoroutine(FillBigPrizes(currLeaderdata.Prizes));
+		StartCoroutine(FillBigPrizes(currLeaderData.Prizes));
 	}
 
 	public void ShowMoreCompetitions() {

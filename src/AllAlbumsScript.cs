@@ -42,8 +42,8 @@ public class AllAlbumsScript : MonoBehaviour
         if (albums == null)
             return true;
 
-        float TimeSinceLastUpdate = Time.realtimeSinceStartup - lastUpdateTime;
-        return TimeSinceLastUpdate > AllAlbumsScript.albums.PeriodMinUpdateTime * 60;
+        float timeSinceLastUpdate = Time.realtimeSinceStartup - lastUpdateTime;
+        return timeSinceLastUpdate > AllAlbumsScript.albums.PeriodMinUpdateTime * 60;
     }
 
     public IEnumerator GetAlbums()

@@ -63,9 +63,9 @@ public class ChampsPanel : MonoBehaviour
     {
         if (view.closedAlbumHelp != null)
         {
-            bool is_it_closed_album = view.dropDownList.value == 0;
-            view.closedAlbumHelp.SetActive(is_it_closed_album);
-            view.closedSeriesHelp.SetActive(!is_it_closed_album);
+            bool isClosedAlbum = view.dropDownList.value == 0;
+            view.closedAlbumHelp.SetActive(isClosedAlbum);
+            view.closedSeriesHelp.SetActive(!isClosedAlbum);
         }
     }
 

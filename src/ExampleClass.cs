@@ -10,13 +10,13 @@ public class ExampleClass : MonoBehaviour
     {
         if (grab)
         {
-            StartCoroutine(Derp());
+            StartCoroutine(GrabAndUpload());
             grab = false;
         }
 
     }
 
-    IEnumerator Derp()
+    IEnumerator GrabAndUpload()
     {
         // ReadPixels must run after rendering finishes, otherwise it reads an incomplete frame
         // buffer.

@@ -319,15 +319,15 @@ www.nana10.co.il/Article/?ArticleID=1216358&amp;sid=126
     {
         loadingScreen.SetActive(true);
         Debug.Log("get full user");
-        WWW initialID = new WWW(url + "GetUser.aspx/?udid=" + userID);
-        Debug.Log("FULLURL:" + initialID.url);
+        WWW fullUser = new WWW(url + "GetUser.aspx/?udid=" + userID);
+        Debug.Log("FULLURL:" + fullUser.url);
         UserDataScript userData = UserDataScript.instance;
         bool error = false;
         XmlDocument xmlDoc = new XmlDocument();
         xmlDoc.XmlResolver = null;
         loadBar.fillAmount = 0;
         loadingScreen.SetActive(true);
-        while (!initialID.isDone)
+        while (!fullUser.isDone)
         {
             if (loadBar.fillAmount <= 0.94f)
             {
@@ -341,10 +341,10 @@ www.nana10.co.il/Article/?ArticleID=1216358&amp;sid=126
         }
         loadingScreen.SetActive(false);
         Debug.Log("Done loading full user");
-        error = !string.IsNullOrEmpty(initialID.error);
+        error = !string.IsNullOrEmpty(fullUser.error);
         if (!error)
         {
-            xmlDoc.LoadXml(initialID.text);
+            xmlDoc.LoadXml(fullUser.text);
             XmlNode errorNode = xmlDoc.SelectSingleNode("/Response/Error");
 
 

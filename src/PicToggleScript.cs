@@ -32,9 +32,9 @@ public class PicToggleScript : MonoBehaviour
 		else
 		{
 			UserDataScript.instance.picToggled (int.Parse (picNum));
-			string[] b = { picNum };
+			string[] lines = { picNum };
 			img.enabled = false;
-			File.WriteAllLines (Application.persistentDataPath + "/ProfilePicNum.txt", b);
+			File.WriteAllLines (Application.persistentDataPath + "/ProfilePicNum.txt", lines);
 		}
 	}
 

@@ -47,18 +47,18 @@ public class ProfileFieldsScript : MonoBehaviour
 			return;
 		}
 
-		UserDataScript x = UserDataScript.instance;
-		x.firstName.text = fName.text;
-		x.lastName.text = lName.text;
-		x.address.text = street.text;
-		x.houseNo.text = houseNo.text;
-		x.cellNo.text = cellNo.text;
-		x.city.text = city.text;
-		x.zip.text = zip.text;
-		x.email.text = email.text;
-		x.newsToggle.isOn = newsToggle.isOn;
+		UserDataScript userData = UserDataScript.instance;
+		userData.firstName.text = fName.text;
+		userData.lastName.text = lName.text;
+		userData.address.text = street.text;
+		userData.houseNo.text = houseNo.text;
+		userData.cellNo.text = cellNo.text;
+		userData.city.text = city.text;
+		userData.zip.text = zip.text;
+		userData.email.text = email.text;
+		userData.newsToggle.isOn = newsToggle.isOn;
 
-		x.DataSubmitted (true);
+		userData.DataSubmitted (true);
 	}
 
 	void Start ()

@@ -76,7 +76,7 @@ public class UserDataScript : MonoBehaviour {
 		XmlNode cityXml = xmlDoc.SelectSingleNode ("/Response/User/city");
 		XmlNode zipXml = xmlDoc.SelectSingleNode ("/Response/User/zip");
         XmlNode emailXml = xmlDoc.SelectSingleNode("/Response/User/email");
-        XmlNode NewsetterXml = xmlDoc.SelectSingleNode("/Response/User/flgNewsLetter");
+        XmlNode newsletterXml = xmlDoc.SelectSingleNode("/Response/User/flgNewsLetter");
 
 
         firstName.text = ReverseStr.CompleteReverse(firstNameXml.InnerText);
@@ -88,8 +88,8 @@ public class UserDataScript : MonoBehaviour {
 		address.text = ReverseStr.CompleteReverse(addressXml.InnerText);
 		userAddress = address.text;
 
-        if (NewsetterXml != null)
-            newsToggle.isOn = NewsetterXml.InnerText == "true" ? true : false;
+        if (newsletterXml != null)
+            newsToggle.isOn = newsletterXml.InnerText == "true" ? true : false;
         if (houseNoXml != null) 
             houseNo.text = ReverseStr.CompleteReverse(houseNoXml.InnerText);
 		else {
@@ -223,12 +223,12 @@ public class UserDataScript : MonoBehaviour {
 		
 		if (!error) {
 			xmlDoc.LoadXml ((string)updatedUser.text);
-			XmlNode Error = xmlDoc.SelectSingleNode("/Response/Error");
-			if (Error.InnerText == "true")
+			XmlNode errorNode = xmlDoc.SelectSingleNode("/Response/Error");
+			if (errorNode.InnerText == "true")
 			{		
 				error = true;
-				XmlNode Message = xmlDoc.SelectSingleNode("/Response/Message");
-				errorMsg = Message.InnerText;
+				XmlNode messageNode = xmlDoc.SelectSingleNode("/Response/Message");
+				errorMsg = messageNode.InnerText;
                 }
 		}
 	}
@@ -289,12 +289,12 @@ public class UserDataScript : MonoBehaviour {
 
 		if (!error) {
 			xmlDoc.LoadXml ((string)updatedUser.text);
-			XmlNode Error = xmlDoc.SelectSingleNode("/Response/Error");
-			if (Error.InnerText == "true")
+			XmlNode errorNode = xmlDoc.SelectSingleNode("/Response/Error");
+			if (errorNode.InnerText == "true")
 			{		
 				error = true;
-				XmlNode Message = xmlDoc.SelectSingleNode("/Response/Message");
-				errorMsg = Message.InnerText;
+				XmlNode messageNode = xmlDoc.SelectSingleNode("/Response/Message");
+				errorMsg = messageNode.InnerText;
 			}
 			else
 			{

@@ -33,8 +33,8 @@ public class WhatsAppShare : MonoBehaviour {
 		return NPBinding.Sharing.IsWhatsAppServiceAvailable ();
 	}
 
-	private void FinishedSharing (eShareResult _result)
+	private void FinishedSharing (eShareResult result)
 	{
-		Debug.Log(_result);
+		Debug.Log(result);
 	}
 }
