@@ -325,7 +325,7 @@ public class AcePicManager : MonoBehaviour {
 			yield return StartCoroutine (ImageLoaderScript.instance.GetSprite (aceImage.AsSuperImgSmall, (value) => {
 				sprite = value;
 			}));
-			GameObject aceItem = (GameObject) Instantiate (aceImagePrefab);
+			GameObject aceItem = Instantiate (aceImagePrefab);
 			aceItem.GetComponent<Image> ().sprite = sprite;
 			aceItem.name = aceImage.AsSuperID.ToString();
 			AddListener(aceItem.GetComponent <Button> (), aceImage);

@@ -35,7 +35,7 @@ public class AlbumTeamItem : MonoBehaviour
         else
         {
             // Resets the colour because a reused item may have been greyed earlier.
-            image.color = new Color(1,1,1);
+            image.color = Color.white;
             // Positive SeriesID uses the user completion flag, and other entries use the company
             // flag.
             bool flgClose = album.SeriesID > 0 ? album.closeUser : album.closeUserCompany;

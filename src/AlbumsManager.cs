@@ -218,7 +218,6 @@ public class AlbumsManager : MonoBehaviour {
 		Toggle toggle = albumsToggles[idx];
 		if (toggle == null)
 			return;
-		PointerEventData pt = new PointerEventData(EventSystem.current);
 	}
 
 	void SetTopTitle(string str) {
@@ -478,8 +477,7 @@ public class AlbumsManager : MonoBehaviour {
 			ClearChildren(teamsGrid.gameObject);
 			teamsGrid.cellSize = new Vector2(180 , 180);
 			teamsGrid.spacing = new Vector2(70 , 130);
-			List<Album> Albums = albums.Albums;
-			Albums = albums.Albums.FindAll((a)=> {return a.Connect_Album == true && a.Active == true;});
+			List<Album> Albums = albums.Albums.FindAll((a)=> {return a.Connect_Album == true && a.Active == true;});
 			StartCoroutine(FillAlbums(Albums));
 		}
 	}
@@ -504,8 +502,7 @@ public class AlbumsManager : MonoBehaviour {
 		if (albums != null && albums.Albums != null) {
 			teamsGrid.cellSize = new Vector2(280 , 250);
 			teamsGrid.spacing = new Vector2(70 , 100);
-			List<Album> Companies = albums.Companies;
-			Companies = albums.Companies.FindAll((a) => { return a.Connect_Album == true && a.Active == true; });
+			List<Album> Companies = albums.Companies.FindAll((a) => { return a.Connect_Album == true && a.Active == true; });
 			StartCoroutine(FillAlbums(Companies));
 		}
 	}
@@ -613,7 +610,7 @@ public class AlbumsManager : MonoBehaviour {
 		// below so that later album opens do not scroll.
 		if (cardIdx >= 0) {
 			// in case click on search result link, scroll to new card...
-			float relative = (float)(cardIdx/3) / (float)Mathf.Max(1, currAlbum.Cards.Count/3);
+			float relative = (float)(cardIdx/3) / Mathf.Max(1, currAlbum.Cards.Count/3);
 			cardsScroll.verticalNormalizedPosition = 1 - relative;
 		}
 		cardIdx = -1;

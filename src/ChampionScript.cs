@@ -77,7 +77,7 @@ public class ChampionScript : MonoBehaviour {
 		}
 		loadingScreen.SetActive (false);
 
-		bool error = (string.IsNullOrEmpty (www.error)) ? false : true;
+		bool error = !string.IsNullOrEmpty (www.error);
 		if (error) {
 			mainPanel.OpenOpeningPanel ();
 			mainPanel.OpenMsg ("עקב בעיית חיבור לא ניתן לגשת לטבלת אלוף האלופים, אנא ודא שמכשירך מחובר לרשת האינטרנט ונסה שנית.");

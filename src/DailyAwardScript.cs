@@ -81,7 +81,7 @@ public class DailyAwardScript : MonoBehaviour {
 		}
 		loadingScreen.SetActive (false);
 		
-		bool error = (string.IsNullOrEmpty (www.error)) ? false : true;
+		bool error = !string.IsNullOrEmpty (www.error);
 		if (error) {
 			Debug.Log (www.error);
 			mainPanel.OpenOpeningPanel ();
@@ -145,8 +145,7 @@ public class DailyAwardScript : MonoBehaviour {
 					} else {
 						currentBg = bg2;
 					}
-					GameObject dailyClone = Instantiate (dailyItem).gameObject;
-					Transform tr = dailyClone.transform;
+					Transform tr = Instantiate (dailyItem);
 					tr.SetParent (scrollingPanel, false);
 					tr.localPosition = new Vector3 (0, -150 * i, 0);
 					tr.localScale = new Vector3 (1, 1, 1);

@@ -36,8 +36,7 @@ public class ImageLoaderScript : MonoBehaviour
         if (!File.Exists(Application.persistentDataPath + "/" + fileName + ".jpg"))
         {
 
-            WWW www = null;
-            www = new WWW(url);
+            WWW www = new WWW(url);
             while (!www.isDone)
             {
                 // Fake progress: the bar grows by 0.06 per frame and is clamped to 1 once it
@@ -85,8 +84,7 @@ public class ImageLoaderScript : MonoBehaviour
         else if (!File.Exists(Application.persistentDataPath + "/" + fileName + ".jpg"))
         {
             Debug.Log("MainImageURL: " + url);
-            WWW www = null;
-            www = new WWW(url);
+            WWW www = new WWW(url);
             while (!www.isDone)
             {
                 if (loadBar.fillAmount <= 0.94f)

@@ -220,8 +220,7 @@ www.nana10.co.il/Article/?ArticleID=1216358&amp;sid=126
 
     IEnumerator WaitForInitialID()
     {
-        WWW initialID = null;
-        initialID = new WWW(url + "GetShortUser.aspx/?udid=" + userID + "&os=" + Application.platform + "&ver=" + Application.version);
+        WWW initialID = new WWW(url + "GetShortUser.aspx/?udid=" + userID + "&os=" + Application.platform + "&ver=" + Application.version);
         Debug.Log("initialID url=" + initialID.url);
         while (PopPanelScript.instance == null)
         {
@@ -413,8 +412,7 @@ www.nana10.co.il/Article/?ArticleID=1216358&amp;sid=126
         if (!getMessagesUrl.StartsWith("http://"))
             getMessagesUrl = "http://" + getMessagesUrl;
 
-        WWW messageList = null;
-        messageList = new WWW(getMessagesUrl);
+        WWW messageList = new WWW(getMessagesUrl);
 
         StartCoroutine(WaitForMessages(messageList));
     }

@@ -89,7 +89,7 @@ public class UserDataScript : MonoBehaviour {
 		userAddress = address.text;
 
         if (newsletterXml != null)
-            newsToggle.isOn = newsletterXml.InnerText == "true" ? true : false;
+            newsToggle.isOn = newsletterXml.InnerText == "true";
         if (houseNoXml != null) 
             houseNo.text = ReverseStr.CompleteReverse(houseNoXml.InnerText);
 		else {
@@ -140,7 +140,7 @@ public class UserDataScript : MonoBehaviour {
         DataManager.storeUrl = storeURL;
         XmlNode ageXml = xmlDoc.SelectSingleNode("/Response/User/flgEnter");
         if (ageXml != null)
-          ageConfirmed = ageXml.InnerText == "true" ? true : false;
+          ageConfirmed = ageXml.InnerText == "true";
 
         MainPanelScript mainPanel = MainPanelScript.instance;
         XmlNode firstNameXml = xmlDoc.SelectSingleNode("/Response/User/firstName");
@@ -222,7 +222,7 @@ public class UserDataScript : MonoBehaviour {
 		
 		
 		if (!error) {
-			xmlDoc.LoadXml ((string)updatedUser.text);
+			xmlDoc.LoadXml (updatedUser.text);
 			XmlNode errorNode = xmlDoc.SelectSingleNode("/Response/Error");
 			if (errorNode.InnerText == "true")
 			{		
@@ -288,7 +288,7 @@ public class UserDataScript : MonoBehaviour {
 
 
 		if (!error) {
-			xmlDoc.LoadXml ((string)updatedUser.text);
+			xmlDoc.LoadXml (updatedUser.text);
 			XmlNode errorNode = xmlDoc.SelectSingleNode("/Response/Error");
 			if (errorNode.InnerText == "true")
 			{		
